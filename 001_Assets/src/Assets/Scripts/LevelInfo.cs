@@ -1,0 +1,7 @@
+namespace Assets.Scripts
+{
+    public class LevelInfo
+    {
+        public int Level { get; set; }
+    }
+}

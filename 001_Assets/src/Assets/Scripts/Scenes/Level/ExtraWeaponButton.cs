@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts.Scenes.Level
+{
+    public class ExtraWeaponButton : MonoBehaviour
+    {
+        public Image Image;
+        public Text Text;
+    }
+}

@@ -1,0 +1,17 @@
+using UnityFramework;
+
+namespace Assets.Scripts.Scenes.Levels
+{
+	public class BackButton : ApplicationScript<GameApplication>
+	{
+		public BackButton()
+		{
+		}
+
+		public void OnClick()
+		{
+			Application.SoundManager.Play(Sound.ButtonClick);
+			Application.Scenes.LoadAdditive(SceneType.Map);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace UnityFramework.API
+{
+    /// <summary>
+    /// Language type.
+    /// </summary>
+    public enum Language
+    {
+        English,
+        Russian
+    }
+}

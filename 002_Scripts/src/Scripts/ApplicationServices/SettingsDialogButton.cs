@@ -1,0 +1,14 @@
+namespace UnityFramework.API
+{
+    /// <summary>
+    /// Settings dialog custom button.
+    /// </summary>
+    public enum SettingsDialogButton
+    {
+        Cancel,
+        Save,
+        ReportIssue,
+        NewVersion,
+        EnterCode
+    }
+}

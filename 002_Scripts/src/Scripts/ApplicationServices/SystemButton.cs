@@ -1,0 +1,10 @@
+namespace UnityFramework
+{
+    /// <summary>
+    /// System button type.
+    /// </summary>
+    public enum SystemButton
+    {
+        Back
+    }
+}

@@ -1,0 +1,13 @@
+namespace UnityFramework
+{
+    /// <summary>
+    /// Application build type.
+    /// </summary>
+    public enum BuildType
+    {
+        Development,
+        Alpha,
+        Beta,
+        Release
+    }
+}

@@ -1,0 +1,7 @@
+namespace UnityFramework
+{
+    public abstract class GameManagerBase
+    {
+        public abstract void Load();
+    }
+}

@@ -1,0 +1,11 @@
+namespace UnityFramework.Extensions
+{
+    public enum NumericQuadSegment
+    {
+        OutOfBounds,
+        First,
+        Second,
+        Third,
+        Fourth
+    }
+}
