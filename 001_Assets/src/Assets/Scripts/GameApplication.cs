@@ -102,7 +102,7 @@ namespace Assets.Scripts
             string titleText = Localization.Translate(language, title);
             string messageText = Localization.Translate(language, message);
 
-            MessageBox.Show(titleText, messageText, MessageBoxIcon.Error, MessageBoxButton.OK, (button) => { });
+            MessageBox.Show(titleText, messageText, MessageBoxIcon.Error, MessageBoxButton.Ok, (button) => { });
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Assets.Scripts
             string titleText = Localization.Translate(language, title);
             string messageText = Localization.Translate(language, ResourceStrings.NetworkError);
 
-            MessageBox.Show(titleText, messageText, MessageBoxIcon.Warning, MessageBoxButton.OK, (button) => { });
+            MessageBox.Show(titleText, messageText, MessageBoxIcon.Warning, MessageBoxButton.Ok, (button) => { });
         }
 
         public IGooglePlay GooglePlay { get; private set; }
@@ -141,7 +141,7 @@ namespace Assets.Scripts
             // Determine the build type
             if (Application.isEditor)
             {
-                Mode = BuildType.Debug;
+                Mode = BuildType.Development;
             }
             else
             {
@@ -247,7 +247,7 @@ namespace Assets.Scripts
                 string title = Localization.Translate(language, ResourceStrings.Error);
                 string message = Localization.Translate(language, ResourceStrings.DataAccessError);
 
-                MessageBox.Show(title, message, MessageBoxIcon.Error, new[] { MessageBoxButton.OK }, false, false, (button) =>
+                MessageBox.Show(title, message, MessageBoxIcon.Error, new[] { MessageBoxButton.Ok }, false, false, (button) =>
                 {
                     Scenes.DisableNavigation();
                     Analytics.SendError("Files Storage not initialized. SHUTTING DOWN APP", null, false);
@@ -461,11 +461,11 @@ namespace Assets.Scripts
                 if (invitationResponse == MessageBoxButton.Yes)
                 {
                     string info = Localization.Translate(gameManager.Settings.Language, ResourceStrings.BetaTestInvitationInstruction);
-                    MessageBox.Show(invitationTitle, info, MessageBoxIcon.Information, MessageBoxButton.OK, infoResponse =>
+                    MessageBox.Show(invitationTitle, info, MessageBoxIcon.Info, MessageBoxButton.Ok, infoResponse =>
                     {
                         TextInputDialog.Show(invitationTitle, string.Empty, (btn, email) =>
                         {
-                            if (btn == MessageBoxButton.OK)
+                            if (btn == MessageBoxButton.Ok)
                             {
                                 Analytics.SendBetaTesterEmail(email);
                             }
@@ -617,7 +617,7 @@ namespace Assets.Scripts
                 string title = Localization.Translate(gameManager.Settings.Language, ResourceStrings.Error);
                 string message = Localization.Translate(gameManager.Settings.Language, ResourceStrings.DataAccessError);
 
-                MessageBox.Show(title, message, MessageBoxIcon.Error, new[] { MessageBoxButton.OK }, false, false, (button) =>
+                MessageBox.Show(title, message, MessageBoxIcon.Error, new[] { MessageBoxButton.Ok }, false, false, (button) =>
                 {
                     error = string.Format("Saving [{0}] SHUTTING DOWN APP ({1}:{2})", dtoType, exception.GetType().Name, exception.Message);
                     Analytics.SendError(error, exception.StackTrace, false);

@@ -99,7 +99,7 @@ namespace Assets.Scripts
 
                     _app.SoundManager.Play(Music.Intro, false, 1f);
 
-                    _app.MessageBox.Show(title, message, MessageBoxIcon.Information, MessageBoxButton.Ok,
+                    _app.MessageBox.Show(title, message, MessageBoxIcon.Info, MessageBoxButton.Ok,
                         button =>
                         {});
                 }
@@ -132,7 +132,7 @@ namespace Assets.Scripts
 
             if (_app.Analytics.FirstRun && Application.systemLanguage == SystemLanguage.Russian)
             {
-                Settings.Language = Language.EnglishUS;
+                Settings.Language = Language.English;
                 Settings.Save();
             }
 
@@ -280,7 +280,7 @@ namespace Assets.Scripts
                 var title = Localization.Translate(language, ResourceStrings.DemoStartTitle);
                 var message = Localization.Translate(language, ResourceStrings.DemoStartMessage);
 
-                _app.MessageBox.Show(title, message, MessageBoxIcon.Information, new[] { MessageBoxButton.Ok }, false, false,
+                _app.MessageBox.Show(title, message, MessageBoxIcon.Info, new[] { MessageBoxButton.Ok }, false, false,
                     b =>
                     {
                         GameMode = GameMode.Campaign;

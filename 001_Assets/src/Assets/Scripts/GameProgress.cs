@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Scripts.Specification;
+using static Assets.Scripts.Specification;
 using UnityFramework;
 using UnityFramework.Data;
 using UnityFramework.Extensions;

@@ -12,7 +12,7 @@ namespace Assets.Scripts
         private Language _language;
         private Boolean _music;
         private Boolean _sound;
-        private TimeOfDay _timeOfDay;
+        private TimeOfDaySettings _timeOfDay;
         private GraphicsQuality _graphicsQuality;
         private ControlMode _controlMode;
 
@@ -62,7 +62,7 @@ namespace Assets.Scripts
             }
         }
 
-        public TimeOfDay TimeOfDay
+        public TimeOfDaySettings TimeOfDay
         {
             get { return _timeOfDay; }
             set
@@ -106,7 +106,7 @@ namespace Assets.Scripts
             Language = (Language)source.Language;
             Music = source.Music;
             Sound = source.Sound;
-            TimeOfDay = (TimeOfDay)source.TimeOfDay;
+            TimeOfDay = (TimeOfDaySettings)source.TimeOfDay;
             GraphicsQuality = (GraphicsQuality)source.GraphicsQuality;
             ControlMode = (ControlMode)source.ControlMode;
         }
@@ -124,10 +124,10 @@ namespace Assets.Scripts
         public override void Reset()
         {
             Log.Warning("Reset GameSettings");
-            _language = Language.Auto;
+            _language = Language.English;
             _music = true;
             _sound = true;
-            _timeOfDay = TimeOfDay.Local;
+            _timeOfDay = TimeOfDaySettings.Auto;
             _graphicsQuality = GraphicsQuality.Max;
             _controlMode = ControlMode.Buttons;
             NotifyChanged();

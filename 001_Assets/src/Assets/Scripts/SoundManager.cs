@@ -180,7 +180,7 @@ namespace Assets.Scripts {
 			if (_musicEnabled) {
 				var scene = _app.Scenes.GetActiveScene();
 				switch (scene) {
-					case ((int) SceneIndex.Level):
+					case ((int) Scene.Level):
 						Play(Music.Level);
 						break;
 					default:

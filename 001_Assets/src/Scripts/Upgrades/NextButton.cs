@@ -1,5 +1,4 @@
 using Assets.Scripts.AppServices;
-using Assets.Scripts.Common;
 using UnityFramework;
 using UnityEngine;
 

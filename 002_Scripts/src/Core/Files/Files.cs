@@ -33,7 +33,7 @@ namespace UnityFramework
 			stream.Read(bytes, 0, bytes.Length);
 
 			if (!string.IsNullOrEmpty(password))
-				bytes = bytes.Encrypt(password);
+				bytes = Encryption.Encrypt(bytes, password);
 
 			File.WriteAllBytes(path, bytes);
 		}
@@ -52,7 +52,7 @@ namespace UnityFramework
 				var bytes = File.ReadAllBytes(path);
 
 				if (!string.IsNullOrEmpty(password))
-					bytes = bytes.Decrypt(password);
+					bytes = Encryption.Decrypt(bytes, password);
 
 				return new MemoryStream(bytes); // return it as a stream
 			}

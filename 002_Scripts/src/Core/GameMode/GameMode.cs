@@ -5,9 +5,7 @@ namespace UnityFramework
 	/// </summary>
 	public enum GameMode
 	{
-		Development,
-		Alpha,
-		Beta,
-		Release
+		Campaign,
+		Survival
 	}
 }

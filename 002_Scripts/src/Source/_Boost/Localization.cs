@@ -5,7 +5,7 @@ namespace UnityFramework
 {
     public static class Localization
     {
-        public static string Translate(Language language, ResourceString str)
+        public static string Translate(this Language language, ResourceString str)
         {
             return Translate(language, str, null);
         }
@@ -37,7 +37,7 @@ namespace UnityFramework
                 texts[0].text = Translate(language, str);
             }
         }
-        public static void Localize(Language language, ResourceString str, Text text)
+        public static void Localize(this Language language, ResourceString str, Text text)
         {
             Localize(language, str, text, null);
         }

@@ -97,7 +97,7 @@ namespace Assets.Scripts.AppServices
 				_configuration.Save();
 			}
 
-			if (sceneId != (int)ScenesCatalogue.Scene.Level) return;
+			if (sceneId != (int)Scene.Level) return;
 			if (!InternetConnectionChecker.IsAvailable) return;
 			if (_gameManager.Progress.CurrentLevel < 5) return;
 			if (_configuration.GdprConsentDialogShown) return;
@@ -105,7 +105,7 @@ namespace Assets.Scripts.AppServices
 			if (!CountryInfo.IsEua(_configuration.CountryCode)) return;
 
 			// show GDPR consent dialog
-			if (sceneId == (int)ScenesCatalogue.Scene.Level && _gameManager.Progress.CurrentLevel > 3)
+			if (sceneId == (int)Scene.Level && _gameManager.Progress.CurrentLevel > 3)
 			{
 				_configuration.GdprConsentDialogShown = true;
 				_analytics.SendGdprConsentDialogAction("Shown");
@@ -126,12 +126,12 @@ namespace Assets.Scripts.AppServices
 
 		private void HandleSceneLoadedForBanner(int sceneId, string sceneName, float loadingTime)
 		{
-			if (sceneId == (int)ScenesCatalogue.Scene.LevelSelection)
+			if (sceneId == (int)Scene.Levels)
 			{
 				_application.StartCoroutine(ShowBannerCoroutine());
 			}
 
-			if (sceneId == (int)ScenesCatalogue.Scene.LevelSetSelection || sceneId == (int)ScenesCatalogue.Scene.Level)
+			if (sceneId == (int)Scene.Mode || sceneId == (int)Scene.Level)
 			{
 				_appodeal.HideBanner();
 			}
@@ -144,7 +144,7 @@ namespace Assets.Scripts.AppServices
 				yield return new WaitForSeconds(0.5f);
 			}
 			// do not show if another scene was loaded while waiting
-			if (_application.Scenes.GetActiveScene() == (int)ScenesCatalogue.Scene.LevelSelection)
+			if (_application.Scenes.GetActiveScene() == (int)Scene.Levels)
 			{
 				_appodeal.ShowBanner();
 			}
@@ -204,7 +204,7 @@ namespace Assets.Scripts.AppServices
 
 		private void HandleSceneLoadedForInterstitial(int sceneId, string sceneName, float loadingTime)
 		{
-			if (sceneId == (int)ScenesCatalogue.Scene.LevelSelection)
+			if (sceneId == (int)Scene.Levels)
 			{
 				if (_successfullyFinishedLevels >= _configuration.InterstitialSuccessLevelsThreshold)
 				{

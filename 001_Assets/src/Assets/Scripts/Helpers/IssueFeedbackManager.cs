@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
-using Assets.Scripts.Activities;
 using UnityFramework;
 using UnityFramework.API;
 using UnityFramework.Extensions;
 using UnityFramework.Helpers;
-using UnityFramework.Scenes;
-using UnityFramework.Scenes.Impl;
 
 namespace Assets.Scripts.Helpers
 {
@@ -46,7 +43,7 @@ namespace Assets.Scripts.Helpers
             if (GameManager.Progress.DemoMode)
                 return;
 
-            var sceneToShow = (int)GameScenes.Menu;
+            var sceneToShow = (int)Scene.Mode;
             if (sceneId != sceneToShow)
                 return;
 
@@ -100,7 +97,7 @@ namespace Assets.Scripts.Helpers
                 yield return new WaitForSeconds(1);
             }
 
-            if (Application.Scenes.GetActiveScene() == (int)GameScenes.Menu)
+            if (Application.Scenes.GetActiveScene() == (int)Scene.Mode)
             {
                 HandleFeedbacks(_feedbacks);
             }

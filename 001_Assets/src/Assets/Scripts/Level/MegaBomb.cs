@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using Assets.Scripts.Constants;
 using Assets.Scripts.Helpers;
 using UnityEngine;
 using UnityFramework.Extensions;
@@ -166,7 +165,7 @@ public class MegaBomb : UnityFramework.ApplicationServices.PrefabInstance<GameAp
         BombCollider.Collider.enabled = false;
  
         Application.SoundManager.PlaySound(ASLaunch);
-        Application.SoundManager.PlaySound(ASSink, loop: true);
+        Application.SoundManager.PlaySound(ASSink, continuous: true);
     }
  
     /// <summary>

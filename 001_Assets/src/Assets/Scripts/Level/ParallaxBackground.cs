@@ -1,4 +1,3 @@
-using Assets.Scripts.Constants;
 using UnityEngine;
  
 namespace Assets.Scripts.Scenes.Level

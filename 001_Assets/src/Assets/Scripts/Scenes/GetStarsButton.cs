@@ -1,9 +1,6 @@
 using System.Collections;
 using Assets.Scripts.AppServices;
-using Assets.Scripts.API;
-using Assets.Scripts.Extensions;
 using Assets.Scripts.Effects;
-using Stores;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityFramework;

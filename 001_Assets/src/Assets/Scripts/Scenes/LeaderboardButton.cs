@@ -1,4 +1,3 @@
-using Assets.Scripts.Extensions;
 using UnityEngine.UI;
 using UnityFramework;
 using UnityFramework.Extensions;

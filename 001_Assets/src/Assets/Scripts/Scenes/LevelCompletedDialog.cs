@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityFramework;
+using UnityFramework.API;
 using UnityFramework.Extensions;
 using UnityFramework.Helpers;
 
@@ -214,7 +215,7 @@ namespace Assets.Scripts.Scenes
 
 			if (Specification.Graphics.LevelCompletedStarSmokeEnabled)
 			{
-				Stars[star].gameObject.FindChildrenByName("Smoke").Single()
+				Stars[star].transform.FindChildrenByName("Smoke").Single()
 					.GetComponent<ParticleSystem>().Play();
 			}
 
@@ -236,13 +237,13 @@ namespace Assets.Scripts.Scenes
 
 			if (Specification.Graphics.LevelCompletedStarShowerEnabled)
 			{
-				Stars[star].gameObject.FindChildrenByName("Shower").Single()
+				Stars[star].transform.FindChildrenByName("Shower").Single()
 					.GetComponent<ParticleSystem>().Play();
 			}
 
 			if (Specification.Graphics.LevelCompletedStarSmokeEnabled)
 			{
-				Stars[star].gameObject.FindChildrenByName("Smoke").Single()
+				Stars[star].transform.FindChildrenByName("Smoke").Single()
 					.GetComponent<ParticleSystem>().Stop();
 			}
 

@@ -1,4 +1,5 @@
 using System;
+using UnityFramework;
 using UnityFramework.Helpers;
 
 namespace Assets.Scripts.Scenes

@@ -8,6 +8,7 @@ using Assets.Scripts.Scenes;
 
 using UnityEngine;
 
+using UnityFramework;
 using UnityFramework.Data;
 using UnityFramework.Extensions;
 using UnityFramework.Helpers;

@@ -1,6 +1,4 @@
 using System;
-using Assets.Scripts.Enums;
-using Settings;
 using UnityEngine.UI;
 using UnityFramework;
 

@@ -86,7 +86,7 @@ namespace Assets.Scripts.Scenes.Level
 
         private void Start()
         {
-            if (ApplicationBase.Mode == BuildType.Debug)
+            if (ApplicationBase.Mode == BuildType.Development)
             {
                 StartCoroutine(UpdateAverageRocketsCoroutine());
                 EnemiesStatText.gameObject.SetActive(true);
@@ -119,7 +119,7 @@ namespace Assets.Scripts.Scenes.Level
             {
                 return;
             }
-            if (ApplicationBase.Mode == BuildType.Debug)
+            if (ApplicationBase.Mode == BuildType.Development)
             {
                 UpdatePerformanceStat();
             }
@@ -152,7 +152,7 @@ namespace Assets.Scripts.Scenes.Level
                     StartCoroutine(LevelCompletedCoroutine(true, Ship.Score));
                 }
             }
-            if (ApplicationBase.Mode == BuildType.Debug)
+            if (ApplicationBase.Mode == BuildType.Development)
             {
                 UpdateEnemiesStat();
             }
@@ -195,7 +195,7 @@ namespace Assets.Scripts.Scenes.Level
                 default:
                     throw new System.ArgumentOutOfRangeException("GameMode");
             }
-            LevelProgressAction action = success ? LevelProgressAction.Win : LevelProgressAction.Lose;
+            LevelProgressAction action = success ? LevelProgressAction.Completed : LevelProgressAction.Failed;
             Application.Analytics.SendLevelProgress(action, data);
             Application.LevelCompletedDialog.Show(action, data);
         }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.AppServices;
 using Assets.Scripts.Helpers;
-using Assets.Scripts.Scenes.GameMode;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityFramework;
@@ -210,10 +209,10 @@ namespace Assets.Scripts.Scenes.Level
 
             switch (GameManager.GameMode)
             {
-                case Assets.Scripts.AppServices.GameMode.Campaign:
+                case GameMode.Campaign:
                     ShipImageTop.sprite = ShipNormal;
                     break;
-                case Assets.Scripts.AppServices.GameMode.Survival:
+                case GameMode.Survival:
                     ShipImageTop.sprite = ShipSurvival;
                     ShipImageBottom.color = "#5D5D5DA3".ToColor();
                     break;

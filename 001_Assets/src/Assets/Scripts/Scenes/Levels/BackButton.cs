@@ -11,7 +11,7 @@ namespace Assets.Scripts.Scenes.Levels
 		public void OnClick()
 		{
 			Application.SoundManager.Play(Sound.ButtonClick);
-			Application.Scenes.LoadAdditive(SceneType.Map);
+			Application.Scenes.LoadAdditive(Scene.Mode);
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace Assets.Scripts.Scenes.Levels
 			else
 			{
 				GameManager.InitLevel(_level);
-				Application.Scenes.LoadAdditive(SceneType.Game);
+				Application.Scenes.LoadAdditive(Scene.Game);
 			}
 		}
 

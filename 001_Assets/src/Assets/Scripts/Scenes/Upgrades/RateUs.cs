@@ -14,7 +14,7 @@ namespace Assets.Scripts.Scenes.Upgrades
             if (!InternetConnectionChecker.IsAvailable)
                 return;
 
-            if (Application.Scenes.GetPreviousScene() != Scene.PartsAndAch)
+            if (Application.Scenes.GetPreviousScene() != Scene.Level)
                 return;
 
             var lastLevelProgressAction = GameManager.LastLevelProgressAction;

@@ -1,5 +1,6 @@
 using Assets.Scripts.AppServices;
 using UnityEngine;
+using UnityFramework;
 
 namespace Assets.Scripts.Scenes.Upgrades
 {

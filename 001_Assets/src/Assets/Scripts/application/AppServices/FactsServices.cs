@@ -18,7 +18,7 @@ namespace Assets.Scripts.AppServices
     public FactsServices(GameApplication application)
     {
       _records = new Dictionary<string, ResourceString>();
-      _gameManager = application.GameManager;
+      _gameManager = (GameManager)application.GameManager;
       _progress = _gameManager.Progress;
       _random = new Random(DateTime.Now.Millisecond);
       

@@ -54,7 +54,7 @@ namespace Assets.Scripts.AppServices
 
     public void Hide()
     {
-      if (Facts.IsActive() && Constants.BuildType != BuildType.Debug)
+      if (Facts.IsActive() && Constants.BuildType != BuildType.Development)
       {
         Continue.SetActive(true);
       }

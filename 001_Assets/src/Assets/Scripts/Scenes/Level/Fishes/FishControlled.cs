@@ -1,4 +1,3 @@
-using Settings;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityFramework;

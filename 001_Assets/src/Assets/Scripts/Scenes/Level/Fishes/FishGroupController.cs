@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Helpers;
-using Settings;
 using UnityEngine;
 using UnityFramework;
 using UnityFramework.Extensions;
 using UnityFramework.Utilities;
+using Prefab = UnityFramework.Utilities.Prefab;
 using Random = UnityEngine.Random;
 
 namespace Assets.Scripts.Scenes.Level.Fishes

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityFramework.Utilities;
+using Prefab = UnityFramework.Utilities.Prefab;
 
 namespace Assets.Scripts.Scenes.Level.Fishes
 {

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Collections.Generic;
-using Settings;
 using UnityEngine;
 using UnityFramework;
 using UnityFramework.Extensions;

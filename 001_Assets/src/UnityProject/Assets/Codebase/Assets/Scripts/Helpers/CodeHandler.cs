@@ -2,10 +2,9 @@ using System.Linq;
 using Assets.Scripts.AppServices;
 using UnityFramework;
 using UnityFramework.API;
-using UnityFramework.Common;
 using UnityFramework.Helpers;
 using UnityFramework.Utilities;
-using ResourceStrings = Assets.Scripts.App.Values.ResourceStrings;
+using ResourceStrings = Assets.Scripts.ResourceStrings;
 
 namespace Assets.Scripts.Helpers
 {
@@ -214,7 +213,7 @@ namespace Assets.Scripts.Helpers
         {
             var language = _gameManager.Settings.Language;
             var upgrades = Localization.Translate(language, ResourceStrings.All);
-            var list = new Boo.Lang.List<string>();
+            var list = new System.Collections.Generic.List<string>();
             if (levels > 0)
             {
                 list.Add(Localization.Translate(language, ResourceStrings.CodeLevel, levels));
@@ -243,7 +242,7 @@ namespace Assets.Scripts.Helpers
             var message = Localization.Translate(language, ResourceStrings.CodeAccepted, string.Join(", ", list.ToArray())) + System.Environment.NewLine +
                 Localization.Translate(language, ResourceStrings.CodePleaseRestart);
 
-            _application.MessageBox.Show(string.Empty, message, MessageBoxIcon.Information, MessageBoxButton.OK, button =>
+            _application.MessageBox.Show(string.Empty, message, MessageBoxIcon.Info, MessageBoxButton.Ok, button =>
             {
                 _application.Analytics.StopSessionEvent();
                 UnityEngine.Application.Quit();
@@ -257,7 +256,7 @@ namespace Assets.Scripts.Helpers
 
             var title = Localization.Translate(language, ResourceStrings.Error);
             var text = Localization.Translate(language, message, args);
-            _application.MessageBox.Show(title, text, MessageBoxIcon.Error, MessageBoxButton.OK, button => {});
+            _application.MessageBox.Show(title, text, MessageBoxIcon.Error, MessageBoxButton.Ok, button => {});
         }
     }
 }

@@ -1,0 +1,12 @@
+namespace Assets.Scripts.AppServices
+{
+	public enum ResolutionId
+	{
+		DefaultValuesUsed,
+		DelayNotChanged,
+		DelayReducedToMinValue,
+		DelayReducedToDefaultToMinValue,
+		DelayIncreasedToMaxValue,
+		DelayIncreasedToAvgToMaxValue
+	}
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.AppServices
+{
+	public enum RewardId
+	{
+		StarsReward,
+		ContinueReward
+	}
+}

@@ -1,0 +1,10 @@
+namespace Assets.Scripts
+{
+    public enum ExtraWeaponId
+    {
+        Freeze,
+        ImpulseBomb,
+        Boost,
+        TimeWarp
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts
+{
+    public enum GraphicsQuality
+    {
+        Low,
+        Medium,
+        Max
+    }
+}

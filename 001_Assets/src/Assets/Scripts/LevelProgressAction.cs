@@ -1,0 +1,10 @@
+namespace Assets.Scripts
+{
+    public enum LevelProgressAction
+    {
+        Completed,
+        Failed,
+        ReplayedCompleted,
+        ReplayedFailed
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes.Level
+{
+    public enum ShipMovement
+    {
+        None,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.Scripts.Scenes
+{
+	public enum LevelCompletedDialoggButton
+	{
+		Back,
+		Restart
+	}
+}

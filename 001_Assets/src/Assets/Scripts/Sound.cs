@@ -1,0 +1,10 @@
+namespace Assets.Scripts
+{
+    public enum Sound
+    {
+        ButtonClick,
+        DialogSwishIn,
+        DialogSwishOut,
+        Error
+    }
+}

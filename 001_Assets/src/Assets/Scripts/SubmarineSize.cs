@@ -1,0 +1,10 @@
+namespace Assets.Scripts
+{
+    public enum SubmarineSize
+    {
+        Small,
+        Medium,
+        Large,
+        Huge
+    }
+}

@@ -1,0 +1,13 @@
+namespace Assets.Scripts
+{
+    public enum UpgradePartTypeId
+    {
+        Engine,
+        Armor,
+        Armory,
+        Repair,
+        Shield,
+        MegaBomb,
+        Magnet
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.Scripts.Scenes
+{
+    public enum PauseDialogButton
+    {
+        Close,
+        Restart,
+        Exit
+    }
+}
