@@ -43,7 +43,7 @@ namespace Assets.Scripts.Scenes.Upgrades
                 var language = GameManager.Settings.Language;
                 var title = Localization.Translate(language, ResourceStrings.NotAvailableTitle);
                 var message = Localization.Translate(language, ResourceStrings.NotAvailableMessage);
-                Application.MessageBox.Show(title, string.Format(message, Specification.ExtraWeapon.GetAvailabilityLevel(ExtraWeaponId)));
+                Application.MessageBox.Show(title, string.Format(message, Specification.ExtraWeapon.GetAvailabilityLevel(ExtraWeaponId)), MessageBoxIcon.Info, MessageBoxButton.Ok, button => { });
             }
             else
             {
@@ -192,12 +192,12 @@ namespace Assets.Scripts.Scenes.Upgrades
                 if (IsMaxLevel)
                 {
                     var message = Localization.Translate(GameManager.Settings.Language, ResourceStrings.UpgradeIsOfMaxLevel);
-                    Application.MessageBox.Show(title, message);
+                    Application.MessageBox.Show(title, message, MessageBoxIcon.Info, MessageBoxButton.Ok, button => { });
                 }
                 else
                 {
                     var message = Localization.Translate(GameManager.Settings.Language, ResourceStrings.UpgradeNotEnoughStars);
-                    Application.MessageBox.Show(title, message, MessageBoxIcon.Warning);
+                    Application.MessageBox.Show(title, message, MessageBoxIcon.Warning, MessageBoxButton.Ok, button => { });
                     Application.SoundManager.Play(Sound.Error);
                 }
             }

@@ -96,7 +96,7 @@ namespace Assets.Scripts.Scenes.Level
                 {
                     Log.Error(exc);
 
-                    Application.Analytics.SendError($"[W] {exc.Message} Assets.Scripts.Scenes.Level.Ship::StartEngine");
+                    Application.Analytics.SendError($"[W] {exc.Message} Assets.Scripts.Scenes.Level.Ship::StartEngine", false);
                 }
             }
         }

@@ -191,7 +191,7 @@ namespace Assets.Scripts.Scenes
             Text.text = "-";
         }
 
-        private int GetRank(LeaderboardScoreData scoreData)
+        private int GetRank(GooglePlayGames.BasicApi.LeaderboardScoreData scoreData)
         {
             var localUser = Application.GooglePlay.GetLocalUser();
             var myScore = System.Linq.Enumerable.FirstOrDefault(scoreData.Scores, s => s.userID == localUser.id);

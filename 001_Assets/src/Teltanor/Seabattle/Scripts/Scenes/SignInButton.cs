@@ -36,7 +36,7 @@ namespace Assets.Scripts.Scenes
             }
             else
             {
-                Application.GooglePlay.SignIn(success =>
+                Application.GooglePlay.SignIn(false, success =>
                 {
                     UpdateState();
                 });

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityFramework;
 using UnityFramework.Extensions;
 using UnityFramework.Utilities;
-using Prefab = UnityFramework.Utilities.Prefab;
 using Random = UnityEngine.Random;
 
 namespace Assets.Scripts.Scenes.Level.Fishes
@@ -177,7 +176,7 @@ namespace Assets.Scripts.Scenes.Level.Fishes
 
             for (var i = 0; i < groupCount; i++)
             {
-                var fish = Prefab.Instantiate<FishControlled>("Prefabs/FishControlled", parent, false);
+                var fish = UnityFramework.Utilities.Prefab.Instantiate<FishControlled>("Prefabs/FishControlled", parent, false);
                 var fishPosition = GetFishPosition(fishes, groupDensity);
 
                 fishes[fish] = fishPosition;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityFramework.Utilities;
-using Prefab = UnityFramework.Utilities.Prefab;
 
 namespace Assets.Scripts.Scenes.Level.Fishes
 {
@@ -16,7 +15,7 @@ namespace Assets.Scripts.Scenes.Level.Fishes
             fishGroupObj.AddComponent<RectTransform>();
             fishGroupObj.transform.SetParent(canvas.transform, false);
 
-            var controller = Prefab.Instantiate<FishGroupController>("Prefabs/FishGroupController",
+            var controller = UnityFramework.Utilities.Prefab.Instantiate<FishGroupController>("Prefabs/FishGroupController",
                 fishGroupObj.transform, false);
 
             controller.Activate(fishGroupObj.transform, fishId, aside);

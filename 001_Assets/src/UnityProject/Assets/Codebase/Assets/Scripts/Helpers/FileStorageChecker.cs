@@ -276,7 +276,7 @@ namespace Assets.Scripts.Helpers
             {
                 var message = string.Format("{0} {1}", ex.GetType().Name, ex.Message);
                 var category = string.Format("{0} [{1}] ERROR", AnalyticsCategory, _deviceId);
-                Application.Analytics.SendFileStorageCheckerData(category, "Send data error: " + message);
+                Application.Analytics.SendFileStorageCheckerData(category, "Send data error", message);
             }
         }
     }

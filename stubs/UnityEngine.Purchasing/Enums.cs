@@ -1,0 +1,20 @@
+// Stand-in for Unity IAP's result enums (UnityEngine.Purchasing): PurchaseFailureReason, PurchaseProcessingResult,
+// InitializationFailureReason.
+namespace UnityEngine.Purchasing
+{
+    public enum PurchaseFailureReason
+    {
+        PaymentDeclined,
+        UserCancelled
+    }
+
+    public enum PurchaseProcessingResult
+    {
+        Complete
+    }
+
+    public enum InitializationFailureReason
+    {
+        NoProductsAvailable
+    }
+}

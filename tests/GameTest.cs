@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts;
+using UnityEngine;
+using UnityFramework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SeaBattle.Tests
+{
+    /// <summary>
+    /// A fresh machine for each test: its own data folder, offline, English, the engine stand-in reset.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataPath;
+        protected readonly List<string> Messages = new List<string>();
+        protected readonly List<string> Errors = new List<string>();
+
+        protected GameTest()
+        {
+            DataPath = Path.Combine(Path.GetTempPath(), "seabattle-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("SEABATTLE_DATA_PATH", DataPath);
+            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", null);
+            Environment.SetEnvironmentVariable("SEABATTLE_SYSTEM_LANGUAGE", null);
+            Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", null);
+            ResetStatics();
+        }
+
+        public virtual void Dispose()
+        {
+            StandIn.Reset();
+            ResetStatics();
+            try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+
+        protected GameApplication App { get; private set; }
+
+        protected GameManager Game { get { return (GameManager)App.GameManager; } }
+
+        /// <summary>
+        /// Starts the game as the host does and runs frames until the Start scene is loaded.
+        /// </summary>
+        protected GameApplication StartGame()
+        {
+            Application.logMessageReceived += (condition, stackTrace, type) =>
+            {
+                Messages.Add(condition);
+                if (type == LogType.Error || type == LogType.Exception)
+                    Errors.Add(condition);
+            };
+            App = SeaBattle.Host.Boot.Start();
+            RunUntil(() => App.Scenes.GetActiveScene() == Scene.Intro && !App.LoadingScreen.IsVisible);
+            return App;
+        }
+
+        /// <summary>
+        /// Restarts the game on the same machine, as a second run of the player.
+        /// </summary>
+        protected GameApplication RestartGame()
+        {
+            StandIn.Reset();
+            ResetStatics();
+            Messages.Clear();
+            Errors.Clear();
+            return StartGame();
+        }
+
+        protected static void RunUntil(Func<bool> condition, float maxSeconds = 30f)
+        {
+            for (var time = 0f; !condition(); time += 1f / 60f)
+            {
+                Assert.True(time < maxSeconds, "condition not reached in " + maxSeconds + " s");
+                StandIn.RunFrame();
+            }
+        }
+
+        protected void LoadScene(int scene)
+        {
+            App.Scenes.LoadAdditive(scene);
+            RunUntil(() => App.Scenes.GetActiveScene() == scene && !App.LoadingScreen.IsVisible);
+            StandIn.RunSeconds(0.5f);
+        }
+
+        protected static void PressKey(KeyCode key)
+        {
+            StandIn.SetKey(key, true);
+            StandIn.RunFrame();
+            StandIn.SetKey(key, false);
+            StandIn.RunSeconds(1f);
+        }
+
+        protected static void Click(string objectName, string handler, object argument = null)
+        {
+            var target = GameObject.Find(objectName);
+            Assert.NotNull(target);
+            target.SendMessage(handler, argument);
+            StandIn.RunSeconds(1f);
+        }
+
+        /// <summary>
+        /// Static state of the game and the stand-ins that a real run starts without.
+        /// </summary>
+        private static void ResetStatics()
+        {
+            SetStatic(typeof(ApplicationBase), "InstanceInternal", null);
+            SetStatic(typeof(UnityFramework.Data.StateDtoWrapper), "UseLongFileName", false);
+            SetStatic(typeof(FilesStorage), "_rootDataPath", null);
+            SetStatic(typeof(UnityFramework.Helpers.InternetConnectionChecker), "_available", null);
+            ((List<string>)typeof(Log).GetField("_log", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            Log.SetAppenders(null);
+        }
+
+        private static void SetStatic(Type type, string name, object value)
+        {
+            const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static;
+            var property = type.GetProperty(name, flags);
+            if (property != null)
+                property.SetValue(null, value);
+            else
+                type.GetField(name, flags).SetValue(null, value);
+        }
+    }
+}
