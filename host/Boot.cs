@@ -1,10 +1,12 @@
 using Assets.Scripts;
+using Assets.Scripts.Helpers;
 using UnityEngine;
 
 namespace SeaBattle.Host
 {
     /// <summary>
-    /// The boot scene: its one object, GameApplication with its camera and canvases.
+    /// The boot scene: its one object, GameApplication with its camera and canvases and the
+    /// services that live beside it for the whole run.
     /// </summary>
     public static class Boot
     {
@@ -21,6 +23,10 @@ namespace SeaBattle.Host
             application.Camera = camera;
             application.Canvas = canvas;
             application.ControlsCanvas = controlsCanvas;
+            root.AddComponent<FileStorageChecker>();
+            root.AddComponent<CountryDetector>();
+            root.AddComponent<NewVersionDetector>();
+            root.AddComponent<IssueFeedbackManager>();
 
             root.SetActive(true);
             return application;

@@ -54,7 +54,7 @@ namespace SeaBattle.Tests
                     Errors.Add(condition);
             };
             App = SeaBattle.Host.Boot.Start();
-            RunUntil(() => App.Scenes.GetActiveScene() == Scene.Intro && !App.LoadingScreen.IsVisible);
+            RunUntil(() => Messages.Contains("Loading scene Start completed"));
             return App;
         }
 
@@ -113,6 +113,10 @@ namespace SeaBattle.Tests
             SetStatic(typeof(UnityFramework.Helpers.InternetConnectionChecker), "_available", null);
             ((List<string>)typeof(Log).GetField("_log", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Log.SetAppenders(null);
+            UnityEngine.Purchasing.StandInStore.Paid = false;
+            AppodealAds.Unity.Api.StandInAppodeal.Reset();
+            GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
+            Assets.Scripts.Helpers.CountryDetector.CountryInfo = null;
         }
 
         private static void SetStatic(Type type, string name, object value)

@@ -142,9 +142,11 @@ namespace UnityEngine
             return default(T);
         }
 
+        // As Unity: the object it is called on is always searched; below it, objects inactive themselves are skipped.
         public T[] GetComponentsInChildren<T>()
         {
-            return Hierarchy().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray();
+            return components.OfType<T>().Concat(transformValue.children.Where(c => c.gameObject.activeSelf)
+                .SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
         }
 
         // This object and its descendants, depth first.

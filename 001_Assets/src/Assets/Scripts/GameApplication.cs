@@ -381,7 +381,7 @@ namespace Assets.Scripts
                 return;
             }
 
-            if (FileExists(Path.Combine(androidDataPath, "bc57a95a")))
+            if (androidDataPath != null && FileExists(Path.Combine(androidDataPath, "bc57a95a")))
             {
                 // Used android path
                 FilesStorage.InitializeRootDataPath(androidDataPath);

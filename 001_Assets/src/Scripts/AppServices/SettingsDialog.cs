@@ -183,7 +183,7 @@ namespace Assets.Scripts.AppServices
 			var subject = String.Format("Sea Battle {0}: issue ({1})", version, userId);
 
 			analytics.SendIssue(subject);
-			EmailServices.Send(subject, EmailServices.GetBodyTemplate(version, userId, ApplicationBase.Mode != BuildType.Release));
+			EmailServices.Send(subject, EmailServices.GetBodyTemplate(version, userId, true));
 		}
 
 		private void EnterCode()

@@ -113,6 +113,7 @@ namespace Assets.Scripts.AppServices
 				{
 					if (button == MessageBoxButton.Yes)
 						_configuration.HasGdprConsent = true;
+					_configuration.Save();
 					_analytics.SendGdprConsentDialogAction("Response:" + button);
 				});
 				_configuration.Save();

@@ -177,7 +177,7 @@ namespace Assets.Scripts.Scenes.Level
             _accelerationTime = Specification.Ship.GetAccelerationTime(GameManager.Progress);
             _decelerationTime = Specification.Ship.GetDecelerationTime(GameManager.Progress);
             _repairAvailable = Specification.UpgradePart.IsPartAvailable(UpgradePartTypeId.Repair, GameManager.Progress);
-            _repairSpeed = _repairAvailable ? Specification.Ship.GetRepairSpeed(GameManager.Progress) / 60 : 0;
+            _repairSpeed = _repairAvailable ? Specification.Ship.GetRepairSpeed(GameManager.Progress) / 60f : 0;
             _rigidbody = gameObject.GetComponent<Rigidbody2D>();
             _bombFactory = PrefabFactories.BombFactory;
             _megaBombFactory = PrefabFactories.MegaBombFactory;

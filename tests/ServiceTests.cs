@@ -1,0 +1,276 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Assets.Scripts;
+using Assets.Scripts.Effects;
+using Assets.Scripts.Scenes;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace SeaBattle.Tests
+{
+    /// <summary>
+    /// Services: the store (J30), the free star (J31), ads (J32), GDPR consent (J33), Google Play (J34).
+    /// </summary>
+    public class ServiceTests : GameTest
+    {
+        public ServiceTests()
+        {
+            // The scores that Google Play keeps belong to this machine's player: none yet.
+            typeof(GooglePlayGames.PlayGamesPlatform).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        [Fact]
+        public void StoreBuysStarsAndPartsOnlyWhenPaid()
+        {
+            Online();
+            StartGame();
+            SceneObject<StoreButton>("StoreButton", b => b.Icon = PulsingIcon(b.gameObject));
+
+            Click("StoreButton", "OnClick");
+            Assert.True(App.StoreDialog.IsVisible);
+            Assert.Equal("20", GameObject.Find("Stars20").GetComponent<StoreItem>().InfoText.text);
+
+            Assert.False(Game.Progress.IsPartAvailabilityForced(UpgradePartTypeId.Magnet));
+            Click("Stars20", "OnClick");
+            Assert.Equal(0, Game.Progress.Stars);
+            Assert.False(App.MessageBox.IsVisible);
+
+            UnityEngine.Purchasing.StandInStore.Paid = true;
+            Click("Stars20", "OnClick");
+            Click("ButtonUpgrades", "OnClick");
+            Click("UnlockAll", "OnClick");
+            Assert.Empty(Errors);
+
+            RestartGame();
+            Assert.Equal(20, Game.Progress.Stars);
+            Assert.True(Game.Progress.IsPartAvailabilityForced(UpgradePartTypeId.Magnet));
+        }
+
+        [Fact]
+        public void RewardedVideoGivesAFreeStarThenCountsDownToTheNext()
+        {
+            Online();
+            StartGame();
+            // The offer waits a minute after the session starts: this session began two minutes ago.
+            App.Analytics.GetCurrentSession().TimeStamp = DateTime.Now.AddMinutes(-2).ToString("g");
+            var button = SceneObject<GetStarsButton>("GetStarsButton", b =>
+            {
+                b.Icon = PulsingIcon(b.gameObject);
+                b.LoadingIcon = Child<Image>(b.gameObject, "LoadingIcon");
+                b.NoInternetIcon = Child<Image>(b.gameObject, "NoInternetIcon");
+                b.HintText = Child<Text>(b.gameObject, "HintText");
+                b.HintText.gameObject.AddComponent<TextPulseEffect>();
+            });
+            StandIn.RunSeconds(1.5f);
+
+            Click("GetStarsButton", "OnClick");
+            Assert.True(App.MessageBox.IsVisible);
+            Click("MessageBox(Clone)", "OnButtonClick", (int)UnityFramework.API.MessageBoxButton.Ok);
+
+            Assert.Equal(1, Game.Progress.Stars);
+            var wait = App.AdManager.GetStarsRewardRemainingTime() - DateTime.Now;
+            Assert.InRange(wait.TotalMinutes, 29, 30);
+            Assert.StartsWith("29m:", button.HintText.text);
+            Assert.Empty(Errors);
+
+            RestartGame();
+            Assert.Equal(1, Game.Progress.Stars);
+        }
+
+        [Fact]
+        public void InterstitialAfterCompletedLevelsAndBannerOnLevels()
+        {
+            Online();
+            StartGame();
+            for (var level = 1; level <= 20; level++)
+                Game.Progress.Levels.Add(new LevelProgressInfo { Level = level, Stars = 3 });
+            Game.InitLevel(21);
+            StandIn.RunSeconds(0.5f);
+
+            CompleteLevel();
+            CompleteLevel();
+            LoadScene(3);
+            Assert.True(AppodealAds.Unity.Api.StandInAppodeal.BannerViewShown);
+            Assert.Equal(0, AppodealAds.Unity.Api.StandInAppodeal.InterstitialsShown);
+
+            LoadScene(2);
+            Assert.False(AppodealAds.Unity.Api.StandInAppodeal.BannerViewShown);
+
+            CompleteLevel();
+            LoadScene(3);
+            Assert.Equal(1, AppodealAds.Unity.Api.StandInAppodeal.InterstitialsShown);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void EuCountryAsksConsentAndTheNextStartGivesItToAds()
+        {
+            Online();
+            using (var web = new CountryService("{\"status\":\"success\",\"country\":\"Germany\",\"countryCode\":\"DE\"}"))
+            {
+                StartGame();
+                var watch = System.Diagnostics.Stopwatch.StartNew();
+                while (Assets.Scripts.Helpers.CountryDetector.CountryInfo == null)
+                {
+                    Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "no country in 10 s");
+                    StandIn.RunFrame();
+                    Thread.Sleep(5);
+                }
+            }
+            for (var level = 1; level <= 5; level++)
+                Game.Progress.Levels.Add(new LevelProgressInfo { Level = level, Stars = 3 });
+            StandIn.RunSeconds(0.5f);
+
+            LoadScene(5);
+            Assert.True(App.GdprConsentDialog.IsVisible);
+            Click("GdprConsentDialog(Clone)", "OnButtonClick", (int)UnityFramework.API.MessageBoxButton.Yes);
+            Assert.False(App.GdprConsentDialog.IsVisible);
+            Assert.False(AppodealAds.Unity.Api.StandInAppodeal.HasConsent);
+
+            RestartGame();
+            Assert.True(AppodealAds.Unity.Api.StandInAppodeal.HasConsent);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void GooglePlaySignsInOutAndShowsScoresAndRank()
+        {
+            Online();
+            StartGame();
+            Assert.True(App.GooglePlay.IsAuthenticated());
+            StandIn.RunSeconds(0.5f);
+            Game.InitLevel(1);
+            CompleteLevel();
+            Game.GameMode = UnityFramework.GameMode.Survival;
+            Game.CompleteLevel(LevelProgressAction.Failed, new LevelProgressData { EarnedScore = new UnityFramework.Helpers.SecureNumber(70) });
+            StandIn.RunSeconds(2f);
+            long survival = 0;
+            App.GooglePlay.LoadScores(Game.GetLeaderboardScoreId(), GooglePlayGames.BasicApi.LeaderboardStart.TopScores, 1,
+                GooglePlayGames.BasicApi.LeaderboardCollection.Public, GooglePlayGames.BasicApi.LeaderboardTimeSpan.AllTime, d => survival = d.PlayerScore.value);
+            Assert.Equal(70, survival);
+            Game.GameMode = UnityFramework.GameMode.Campaign;
+
+            var rank = SceneObject<Rank>("Rank", r =>
+            {
+                r.Text = Child<Text>(r.gameObject, "Text");
+                r.Image = Child<Image>(r.gameObject, "Image");
+                r.ProgressImage = Child<Image>(r.gameObject, "ProgressImage");
+            });
+            SceneObject<SignInButton>("SignInButton", b => b.Icon = Child<Image>(b.gameObject, "Icon"));
+            SceneObject<LeaderboardButton>("LeaderboardButton", b => b.Icon = Child<Image>(b.gameObject, "Icon"));
+            Assert.Equal("1", rank.Text.text);
+            Assert.Equal(1, Game.Progress.Rank);
+
+            Click("LeaderboardButton", "OnClick");
+            Assert.True(App.LeaderboardDialog.IsVisible);
+            var top = App.LeaderboardDialog.ScoreData[0];
+            Assert.Equal(App.GooglePlay.GetLocalUser().userName, top.PlayerText.text);
+            Assert.Equal("100", top.ScoreText.text);
+            App.LeaderboardDialog.ModeSlider.value = 0f;
+            Click("LeaderboardDialog(Clone)", "OnModeChanged");
+            Assert.Equal("100", top.ScoreText.text);
+            Click("LeaderboardDialog(Clone)", "OnCloseButtonClick");
+
+            Click("SignInButton", "OnClick");
+            Assert.False(App.GooglePlay.IsAuthenticated());
+            Assert.False(rank.Text.gameObject.activeSelf);
+            Click("LeaderboardButton", "OnClick");
+            Click("MessageBox(Clone)", "OnButtonClick", (int)UnityFramework.API.MessageBoxButton.Yes);
+            Assert.True(App.GooglePlay.IsAuthenticated());
+            Assert.Equal("1", rank.Text.text);
+
+            Click("SignInButton", "OnClick");
+            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "NotReachable");
+            Click("SignInButton", "OnClick");
+            Assert.False(App.GooglePlay.IsAuthenticated());
+            Assert.True(App.MessageBox.IsVisible);
+            Assert.Empty(Errors);
+        }
+
+        private void CompleteLevel()
+        {
+            var loads = Messages.Count(m => m == "Loading scene Upgrades completed");
+            Game.CompleteLevel(LevelProgressAction.Completed, new LevelProgressData { LevelStars = 3, EarnedStars = 3, LevelScore = new UnityFramework.Helpers.SecureNumber(100), EarnedScore = new UnityFramework.Helpers.SecureNumber(100) });
+            RunUntil(() => Messages.Count(m => m == "Loading scene Upgrades completed") > loads);
+        }
+
+        /// <summary>
+        /// The country service on this machine: answers CountryDetector's request (path /json), 404 otherwise.
+        /// </summary>
+        private sealed class CountryService : IDisposable
+        {
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly Thread _thread;
+
+            public CountryService(string answer)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                _listener.Prefixes.Add(address);
+                _listener.Start();
+                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", address);
+                _thread = new Thread(() =>
+                {
+                    while (_listener.IsListening)
+                    {
+                        HttpListenerContext context;
+                        try { context = _listener.GetContext(); }
+                        catch (Exception) { return; }
+                        var body = context.Request.Url.AbsolutePath == "/json" ? Encoding.UTF8.GetBytes(answer) : new byte[0];
+                        context.Response.StatusCode = body.Length > 0 ? 200 : 404;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                        context.Response.Close();
+                    }
+                }) { IsBackground = true };
+                _thread.Start();
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", null);
+                _listener.Stop();
+                _listener.Close();
+                _thread.Join(1000);
+            }
+        }
+
+        private static void Online()
+        {
+            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "ReachableViaLocalAreaNetwork");
+        }
+
+        // A scene object as the scene file gives it: its fields set before it comes alive.
+        private static T SceneObject<T>(string name, Action<T> setup) where T : Component
+        {
+            var gameObject = new GameObject(name);
+            gameObject.SetActive(false);
+            var component = gameObject.AddComponent<T>();
+            setup(component);
+            gameObject.SetActive(true);
+            StandIn.RunFrame();
+            return component;
+        }
+
+        private static T Child<T>(GameObject parent, string name) where T : Component
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child.AddComponent<T>();
+        }
+
+        private static Image PulsingIcon(GameObject parent)
+        {
+            var icon = Child<Image>(parent, "Icon");
+            icon.gameObject.AddComponent<ImagePulseEffect>();
+            return icon;
+        }
+    }
+}
