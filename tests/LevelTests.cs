@@ -21,8 +21,6 @@ namespace SeaBattle.Tests
     /// </summary>
     public class LevelTests : GameTest
     {
-        public override void Dispose() { System.IO.File.AppendAllLines("/tmp/level-errors.txt", new[] { "== test" }.Concat(Errors.Distinct())); base.Dispose(); }
-
         private LevelManager Level { get { return Game.LevelManager; } }
 
         private Ship Ship { get { return Level.Ship; } }

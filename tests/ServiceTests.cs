@@ -193,6 +193,21 @@ namespace SeaBattle.Tests
             Assert.Empty(Errors);
         }
 
+        [Fact]
+        public void FreeStarDelayShrinksWhenPastSessionsTookEveryOffer()
+        {
+            StartGame();
+            for (var session = 1; session <= 5; session++)
+            {
+                App.AdManager.StarsRewardSuggested();
+                App.AdManager.StarsRewardObtained();
+                RestartGame();
+            }
+
+            var wait = App.AdManager.GetStarsRewardRemainingTime() - DateTime.Now;
+            Assert.InRange(wait.TotalMinutes, 3, 5);
+        }
+
         private void CompleteLevel()
         {
             var loads = Messages.Count(m => m == "Loading scene Upgrades completed");
