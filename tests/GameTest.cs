@@ -115,7 +115,8 @@ namespace SeaBattle.Tests
             Log.SetAppenders(null);
             UnityEngine.Purchasing.StandInStore.Paid = false;
             AppodealAds.Unity.Api.StandInAppodeal.Reset();
-            GooglePlayGames.PlayGamesPlatform.Instance.SignOut();
+            // The scores that Google Play keeps belong to this machine's player: none yet.
+            SetStatic(typeof(GooglePlayGames.PlayGamesPlatform), "_instance", null);
             Assets.Scripts.Helpers.CountryDetector.CountryInfo = null;
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Assets.Scripts;
@@ -19,12 +18,6 @@ namespace SeaBattle.Tests
     /// </summary>
     public class ServiceTests : GameTest
     {
-        public ServiceTests()
-        {
-            // The scores that Google Play keeps belong to this machine's player: none yet.
-            typeof(GooglePlayGames.PlayGamesPlatform).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
-
         [Fact]
         public void StoreBuysStarsAndPartsOnlyWhenPaid()
         {
@@ -46,6 +39,10 @@ namespace SeaBattle.Tests
             Click("ButtonUpgrades", "OnClick");
             Click("UnlockAll", "OnClick");
             Assert.Empty(Errors);
+            Assert.False(App.MessageBox.IsVisible);
+            Click("UnlockAll", "OnClick");
+            Assert.True(App.MessageBox.IsVisible);
+            Assert.Equal(ResourceStrings.StorePurchaseError.English, ((Assets.Scripts.AppServices.MessageBox)App.MessageBox).Message.text);
 
             RestartGame();
             Assert.Equal(20, Game.Progress.Stars);

@@ -5,7 +5,8 @@ namespace UnityEngine.Purchasing
     public enum PurchaseFailureReason
     {
         PaymentDeclined,
-        UserCancelled
+        UserCancelled,
+        DuplicateTransaction
     }
 
     public enum PurchaseProcessingResult

@@ -1,7 +1,8 @@
 // Stand-in for Unity IAP's store API, 1.x shape (UnityEngine.Purchasing: UnityPurchasing, ConfigurationBuilder,
 // StandardPurchasingModule, IStoreListener, IStoreController, IExtensionProvider, ProductCollection, PurchaseEventArgs):
 // the store initialises with the products configured; a purchase is declined (PaymentDeclined) unless StandInStore.Paid
-// is set, in which case ProcessPurchase receives the product with a new transaction id. Callbacks are synchronous.
+// is set, in which case ProcessPurchase receives the product with a new transaction id; a non-consumable already
+// bought is refused as a duplicate transaction. Callbacks are synchronous.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -136,6 +137,7 @@ namespace UnityEngine.Purchasing
         private sealed class StoreController : IStoreController
         {
             private readonly IStoreListener _listener;
+            private readonly HashSet<string> _owned = new HashSet<string>();
 
             public StoreController(IStoreListener listener, ProductCollection products)
             {
@@ -166,6 +168,11 @@ namespace UnityEngine.Purchasing
                 if (!StandInStore.Paid)
                 {
                     _listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                    return;
+                }
+                if (product.definition.type == ProductType.NonConsumable && !_owned.Add(product.definition.id))
+                {
+                    _listener.OnPurchaseFailed(product, PurchaseFailureReason.DuplicateTransaction);
                     return;
                 }
                 product.transactionID = Guid.NewGuid().ToString("N");
