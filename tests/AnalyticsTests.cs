@@ -1,13 +1,8 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using Assets.Scripts;
 using Assets.Scripts.AppServices;
 using Assets.Scripts.Effects;
@@ -28,6 +23,7 @@ namespace SeaBattle.Tests
     {
         private const string AnalyticsFile = "324c61f3";
         private const string FilePassword = "FILE_PASSWORD_PLACEHOLDER";
+        private const string DownloadPath = "/uc?export=download&id=";
         private const string IssueFeedbackFileId = "ISSUE_FEEDBACK_FILE_ID";
         private const string NewVersionFileId = "NEW_VERSION_FILE_ID";
 
@@ -98,8 +94,8 @@ namespace SeaBattle.Tests
             container.Feedbacks.Add(Feedback("F3", Guid.NewGuid().ToString("N"), null, IssueFeedbackActionId.Stars, "1000"));
             using (var server = new WebServer())
             {
-                server.Files[IssueFeedbackFileId] = IssueFeedbacksContainer.Save(container);
-                GoOnline(server);
+                server.Files[DownloadPath + IssueFeedbackFileId] = IssueFeedbacksContainer.Save(container);
+                Online();
 
                 RestartGame();
                 RunUntilAnswered(() => FeedbackChecked());
@@ -134,7 +130,7 @@ namespace SeaBattle.Tests
         {
             using (var server = new WebServer())
             {
-                GoOnline(server);
+                Online();
                 StartGame();
                 var category = "Issue feedback action [" + App.Analytics.GetInstallationId() + "]";
 
@@ -154,8 +150,8 @@ namespace SeaBattle.Tests
             using (var server = new WebServer())
             {
                 var current = new Version(UnityEngine.Application.version);
-                server.Files[NewVersionFileId] = Encoding.UTF8.GetBytes(current.Major + "." + (current.Minor + 1));
-                GoOnline(server);
+                server.Files[DownloadPath + NewVersionFileId] = Encoding.UTF8.GetBytes(current.Major + "." + (current.Minor + 1));
+                Online();
 
                 StartGame();
                 RunUntilAnswered(() => App.NewVersionAvailable);
@@ -205,79 +201,10 @@ namespace SeaBattle.Tests
             return feedback;
         }
 
-        private static void GoOnline(WebServer server)
-        {
-            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "ReachableViaLocalAreaNetwork");
-            Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", server.BaseAddress);
-        }
-
         private static bool FeedbackChecked()
         {
             var manager = UnityEngine.Object.FindObjectsOfType<IssueFeedbackManager>().Single();
             return (bool)typeof(IssueFeedbackManager).GetField("_checked", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(manager);
-        }
-
-        // Frames until the condition holds, giving the requests on this machine real time to be answered.
-        private static void RunUntilAnswered(Func<bool> condition)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "no answer in 10 s");
-                StandIn.RunFrame();
-                Thread.Sleep(5);
-            }
-        }
-
-        /// <summary>
-        /// The web on this machine: serves the files the game downloads by their id (query "id"), 404 otherwise.
-        /// </summary>
-        private sealed class WebServer : IDisposable
-        {
-            public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
-            private readonly HttpListener _listener = new HttpListener();
-            private readonly Thread _thread;
-
-            public WebServer()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                BaseAddress = "http://127.0.0.1:" + port + "/";
-                _listener.Prefixes.Add(BaseAddress);
-                _listener.Start();
-                _thread = new Thread(Serve) { IsBackground = true };
-                _thread.Start();
-            }
-
-            public string BaseAddress { get; private set; }
-
-            private void Serve()
-            {
-                while (_listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = _listener.GetContext(); }
-                    catch (Exception) { return; }
-                    byte[] body;
-                    var id = context.Request.QueryString["id"];
-                    if (id == null || !Files.TryGetValue(id, out body))
-                    {
-                        context.Response.StatusCode = 404;
-                        body = new byte[0];
-                    }
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            }
-
-            public void Dispose()
-            {
-                _listener.Stop();
-                _listener.Close();
-                _thread.Join(1000);
-            }
         }
     }
 }

@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Assets.Scripts;
 using UnityEngine;
 using UnityFramework;
@@ -79,6 +84,25 @@ namespace SeaBattle.Tests
             }
         }
 
+        /// <summary>
+        /// Frames until the condition holds, giving the requests on this machine real time to be answered.
+        /// </summary>
+        protected static void RunUntilAnswered(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "no answer in 10 s");
+                StandIn.RunFrame();
+                Thread.Sleep(5);
+            }
+        }
+
+        protected static void Online()
+        {
+            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "ReachableViaLocalAreaNetwork");
+        }
+
         protected void LoadScene(int scene)
         {
             App.Scenes.LoadAdditive(scene);
@@ -128,6 +152,55 @@ namespace SeaBattle.Tests
                 property.SetValue(null, value);
             else
                 type.GetField(name, flags).SetValue(null, value);
+        }
+
+        /// <summary>
+        /// The web on this machine (SEABATTLE_WEB_BASE): serves Files by the request's path and query, 404 otherwise.
+        /// </summary>
+        protected sealed class WebServer : IDisposable
+        {
+            public readonly ConcurrentDictionary<string, byte[]> Files = new ConcurrentDictionary<string, byte[]>();
+            private readonly HttpListener _listener = new HttpListener();
+            private readonly Thread _thread;
+
+            public WebServer()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                _listener.Prefixes.Add(address);
+                _listener.Start();
+                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", address);
+                _thread = new Thread(Serve) { IsBackground = true };
+                _thread.Start();
+            }
+
+            private void Serve()
+            {
+                while (_listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = _listener.GetContext(); }
+                    catch (Exception) { return; }
+                    byte[] body;
+                    if (!Files.TryGetValue(context.Request.Url.PathAndQuery, out body))
+                    {
+                        context.Response.StatusCode = 404;
+                        body = new byte[0];
+                    }
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", null);
+                _listener.Stop();
+                _listener.Close();
+                _thread.Join(1000);
+            }
         }
     }
 }

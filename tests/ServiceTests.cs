@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Assets.Scripts;
 using Assets.Scripts.Effects;
 using Assets.Scripts.Scenes;
@@ -109,16 +106,11 @@ namespace SeaBattle.Tests
         public void EuCountryAsksConsentAndTheNextStartGivesItToAds()
         {
             Online();
-            using (var web = new CountryService("{\"status\":\"success\",\"country\":\"Germany\",\"countryCode\":\"DE\"}"))
+            using (var web = new WebServer())
             {
+                web.Files["/json"] = Encoding.UTF8.GetBytes("{\"status\":\"success\",\"country\":\"Germany\",\"countryCode\":\"DE\"}");
                 StartGame();
-                var watch = System.Diagnostics.Stopwatch.StartNew();
-                while (Assets.Scripts.Helpers.CountryDetector.CountryInfo == null)
-                {
-                    Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10), "no country in 10 s");
-                    StandIn.RunFrame();
-                    Thread.Sleep(5);
-                }
+                RunUntilAnswered(() => Assets.Scripts.Helpers.CountryDetector.CountryInfo != null);
             }
             for (var level = 1; level <= 5; level++)
                 Game.Progress.Levels.Add(new LevelProgressInfo { Level = level, Stars = 3 });
@@ -210,53 +202,6 @@ namespace SeaBattle.Tests
             var loads = Messages.Count(m => m == "Loading scene Upgrades completed");
             Game.CompleteLevel(LevelProgressAction.Completed, new LevelProgressData { LevelStars = 3, EarnedStars = 3, LevelScore = new UnityFramework.Helpers.SecureNumber(100), EarnedScore = new UnityFramework.Helpers.SecureNumber(100) });
             RunUntil(() => Messages.Count(m => m == "Loading scene Upgrades completed") > loads);
-        }
-
-        /// <summary>
-        /// The country service on this machine: answers CountryDetector's request (path /json), 404 otherwise.
-        /// </summary>
-        private sealed class CountryService : IDisposable
-        {
-            private readonly HttpListener _listener = new HttpListener();
-            private readonly Thread _thread;
-
-            public CountryService(string answer)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                var address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-                probe.Stop();
-                _listener.Prefixes.Add(address);
-                _listener.Start();
-                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", address);
-                _thread = new Thread(() =>
-                {
-                    while (_listener.IsListening)
-                    {
-                        HttpListenerContext context;
-                        try { context = _listener.GetContext(); }
-                        catch (Exception) { return; }
-                        var body = context.Request.Url.AbsolutePath == "/json" ? Encoding.UTF8.GetBytes(answer) : new byte[0];
-                        context.Response.StatusCode = body.Length > 0 ? 200 : 404;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                }) { IsBackground = true };
-                _thread.Start();
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable("SEABATTLE_WEB_BASE", null);
-                _listener.Stop();
-                _listener.Close();
-                _thread.Join(1000);
-            }
-        }
-
-        private static void Online()
-        {
-            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "ReachableViaLocalAreaNetwork");
         }
 
         // A scene object as the scene file gives it: its fields set before it comes alive.
