@@ -259,17 +259,73 @@ namespace SeaBattle.Tests
             Assert.Empty(Object.FindObjectsOfType<FishGroupController>());
         }
 
+        // J21: online, the second failure of the session offers Continue; the watched video brings the ship back.
+        [Fact]
+        public void ContinueAfterSecondFailureByWatchingAVideo()
+        {
+            Environment.SetEnvironmentVariable("SEABATTLE_INTERNET", "ReachableViaLocalAreaNetwork");
+            // The offer waits a minute after the session starts: this session began two minutes ago.
+            StartLevel(GameMode.Campaign, 1, progress =>
+                App.Analytics.GetCurrentSession().TimeStamp = DateTime.Now.AddMinutes(-2).ToString("g"));
+            var dialog = App.LevelCompletedDialog;
+            HitShipWithRocketsUntilDestroyed(NextSubmarine());
+            RunUntil(() => dialog.IsVisible);
+            Assert.False(dialog.ButtonContinue.gameObject.activeSelf);
+
+            var failed = Level;
+            dialog.OnButtonClick((int)LevelCompletedDialoggButton.Restart);
+            RunUntil(() => Level != failed);
+            WaitForLevel();
+            HitShipWithRocketsUntilDestroyed(NextSubmarine());
+            RunUntil(() => dialog.IsVisible);
+            Assert.True(dialog.ButtonContinue.gameObject.activeSelf);
+
+            var level = Level;
+            Click("ButtonContinue", "OnClick");
+            RunUntil(() => !dialog.IsVisible);
+            Assert.Same(level, Level);
+            Assert.False(Ship.Damaged);
+            Assert.True(Enemies.Enabled);
+            Assert.Equal(1, App.Analytics.GetCurrentSession().AdManagerData.ContinueRewardObtained);
+        }
+
+        // J24: with the Auto setting the scenery shows the clock's time of day (as a second TimeOfDay applies it).
+        [Fact]
+        public void TimeOfDayFollowsTheClockOnAuto()
+        {
+            var before = DateTime.Now;
+            StartLevel(GameMode.Campaign, 1, scene: root =>
+            {
+                var timeOfDay = Add<TimeOfDay>(root, "TimeOfDay");
+                timeOfDay.Stars = Add<Stars>(timeOfDay.gameObject, "Stars", typeof(RectTransform));
+                Fill(timeOfDay);
+                Fill(timeOfDay.Stars);
+            });
+            Assert.Equal(TimeOfDaySettings.Auto, Game.Settings.TimeOfDay);
+
+            var shown = Object.FindObjectsOfType<TimeOfDay>().Single();
+            var clock = (TimeOfDay)Object.Instantiate(shown);
+            clock.Enabled = false;
+            Func<DateTime, string> colours = time =>
+            {
+                clock.ApplyTime(time.Hour * 60 + time.Minute);
+                return string.Join(" ", clock.Water.color, clock.Sky.color, clock.TopPanel.color, clock.TopPanelLevel.color);
+            };
+            var expected = new[] { colours(before), colours(DateTime.Now) };
+            Assert.Contains(string.Join(" ", shown.Water.color, shown.Sky.color, shown.TopPanel.color, shown.TopPanelLevel.color), expected);
+        }
+
         #region The Level scene
 
         // Starts the game past its demo and opens a level as the Levels and Mode scenes do.
-        private void StartLevel(GameMode mode, int level, Action<GameProgress> progress = null)
+        private void StartLevel(GameMode mode, int level, Action<GameProgress> progress = null, Action<GameObject> scene = null)
         {
             StartGame();
             StandIn.RunSeconds(1f);
             Game.Progress.DemoMode = false;
             if (progress != null)
                 progress(Game.Progress);
-            StandIn.SetSceneContent(Scene.Level, () => BuildLevelScene(null));
+            StandIn.SetSceneContent(Scene.Level, () => BuildLevelScene(scene));
             Game.GameMode = mode;
             Game.InitLevel(level);
             Game.LoadLevel();
