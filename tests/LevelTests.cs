@@ -298,8 +298,8 @@ namespace SeaBattle.Tests
             {
                 var timeOfDay = Add<TimeOfDay>(root, "TimeOfDay");
                 timeOfDay.Stars = Add<Stars>(timeOfDay.gameObject, "Stars", typeof(RectTransform));
-                Fill(timeOfDay);
-                Fill(timeOfDay.Stars);
+                StandIn.FillPlaceholders(timeOfDay);
+                StandIn.FillPlaceholders(timeOfDay.Stars);
             });
             Assert.Equal(TimeOfDaySettings.Auto, Game.Settings.TimeOfDay);
 
@@ -424,14 +424,14 @@ namespace SeaBattle.Tests
 
             var colliders = Add<Colliders>(root, "Colliders");
             colliders.Canvas = units;
-            Fill(colliders);
+            StandIn.FillPlaceholders(colliders);
             Add<BoxCollider2D>(colliders.gameObject, "MegaBombLimit");
 
             var buttons = Add<Buttons>(root, "Buttons");
             buttons.Canvas = controls;
             buttons.MegaBombButtonImage = Add<Image>(buttons.gameObject, "MegaBombButton");
             buttons.MegaBombButtonImage.gameObject.AddComponent<Assets.Scripts.Effects.ImagePulseEffect>();
-            Fill(buttons);
+            StandIn.FillPlaceholders(buttons);
 
             var shipObject = new GameObject("Ship") { tag = "Ship" };
             shipObject.transform.SetParent(units.transform, false);
@@ -443,7 +443,7 @@ namespace SeaBattle.Tests
             ship.Buttons = buttons;
             ship.Engine = Add<ShipEngine>(shipObject, "Engine", typeof(ParticleSystem));
             ship.ShieldParticleSystem = Add<ParticleSystem>(shipObject, "Shield", typeof(ShieldParticleSystem));
-            Fill(ship);
+            StandIn.FillPlaceholders(ship);
 
             var enemies = Add<LevelEnemies>(root, "Enemies");
             enemies.Canvas = units;
@@ -456,7 +456,7 @@ namespace SeaBattle.Tests
             level.Ship = ship;
             level.Enemies = enemies;
             level.BombsBar = Add<BombsBar>(controls.gameObject, "BombsBar");
-            Fill(level);
+            StandIn.FillPlaceholders(level);
 
             Add<PauseButton>(controls.gameObject, "PauseButton");
             if (more != null)
@@ -483,34 +483,6 @@ namespace SeaBattle.Tests
         {
             return (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type)
                 .Invoke(gameObject, null);
-        }
-
-        // A blank child object for each unset public reference of a game component (as the prefab files get).
-        private static void Fill(Component component, int depth = 1)
-        {
-            foreach (var field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (field.GetValue(component) != null || depth > 4)
-                    continue;
-                var type = field.FieldType;
-                if (type == typeof(GameObject))
-                {
-                    var child = new GameObject(field.Name);
-                    child.transform.SetParent(component.transform, false);
-                    field.SetValue(component, child);
-                }
-                else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
-                {
-                    var value = Add(component.gameObject, field.Name, type);
-                    field.SetValue(component, value);
-                    if (type.Assembly == typeof(GameApplication).Assembly)
-                        Fill(value, depth + 1);
-                }
-                else if (type.IsArray)
-                {
-                    field.SetValue(component, Array.CreateInstance(type.GetElementType(), 0));
-                }
-            }
         }
 
         #endregion

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts;
 using Assets.Scripts.Scenes;
 using Assets.Scripts.Scenes.Levels;
@@ -395,8 +394,8 @@ namespace SeaBattle.Tests
         }
 
         /// <summary>
-        /// A scene object as the scene file holds it: the component, and under it a child for each of its
-        /// references (a GameObject, or a child carrying the component the field names).
+        /// A scene object as the scene file holds it: the component, a blank child for each of its unset
+        /// references, and a label on each button.
         /// </summary>
         private static T Make<T>(string name, Transform parent = null) where T : Component
         {
@@ -404,41 +403,18 @@ namespace SeaBattle.Tests
             if (parent != null)
                 gameObject.transform.SetParent(parent, false);
             var component = Add<T>(gameObject);
-            Fill(component, 3);
+            StandIn.FillPlaceholders(component);
+            foreach (var button in gameObject.GetComponentsInChildren<UnityEngine.UI.Selectable>())
+            {
+                if (button.GetComponentInChildren<UIText>() == null)
+                    Make<UIText>("Text", button.transform);
+            }
             return component;
         }
 
         private static T Add<T>(GameObject gameObject) where T : Component
         {
             return gameObject.GetComponent<T>() ?? gameObject.AddComponent<T>();
-        }
-
-        private static void Fill(Component component, int depth)
-        {
-            if (depth == 0 || component.GetType().Assembly == typeof(GameObject).Assembly)
-                return;
-            foreach (var field in component.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
-            {
-                if (field.GetValue(component) as UnityEngine.Object != null)
-                    continue;
-                if (field.FieldType == typeof(GameObject))
-                {
-                    var child = new GameObject(field.Name);
-                    child.transform.SetParent(component.transform, false);
-                    field.SetValue(component, child);
-                }
-                else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                {
-                    var child = new GameObject(field.Name);
-                    child.transform.SetParent(component.transform, false);
-                    var add = typeof(MenuTests).GetMethod("Add", BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(field.FieldType);
-                    var value = (Component)add.Invoke(null, new object[] { child });
-                    if (typeof(UnityEngine.UI.Selectable).IsAssignableFrom(field.FieldType))
-                        Make<UIText>("Text", child.transform);
-                    Fill(value, depth - 1);
-                    field.SetValue(component, value);
-                }
-            }
         }
     }
 }

@@ -35,7 +35,7 @@ namespace UnityEngine
                 {
                     if (!Serialization.IsStandIn(component.GetType()))
                     {
-                        reader.FillPlaceholders(component, givenNames.TryGetValue(component, out HashSet<string> names) ? names : null, 1);
+                        FillPlaceholders(component, givenNames.TryGetValue(component, out HashSet<string> names) ? names : null, 1);
                     }
                 }
                 return root;
@@ -274,76 +274,76 @@ namespace UnityEngine
                 }
                 return list;
             }
+        }
 
-            // Every public field of a game component that the file does not give and that is null gets a blank placeholder.
-            internal void FillPlaceholders(Component component, HashSet<string> given, int depth)
+        // Every public field of a game component that the file does not give and that is null gets a blank placeholder.
+        internal static void FillPlaceholders(Component component, HashSet<string> given, int depth)
+        {
+            foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
-                foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                if (field.IsInitOnly || Serialization.IsStandIn(field.DeclaringType) || (given != null && given.Contains(field.Name)) ||
+                    field.GetValue(component) != null)
                 {
-                    if (field.IsInitOnly || Serialization.IsStandIn(field.DeclaringType) || (given != null && given.Contains(field.Name)) ||
-                        field.GetValue(component) != null)
-                    {
-                        continue;
-                    }
-                    object placeholder = Placeholder(field.FieldType, field.Name, component.gameObject, depth);
-                    if (placeholder != null)
-                    {
-                        field.SetValue(component, placeholder);
-                    }
+                    continue;
+                }
+                object placeholder = Placeholder(field.FieldType, field.Name, component.gameObject, depth);
+                if (placeholder != null)
+                {
+                    field.SetValue(component, placeholder);
                 }
             }
+        }
 
-            object Placeholder(Type type, string name, GameObject owner, int depth)
+        static object Placeholder(Type type, string name, GameObject owner, int depth)
+        {
+            bool rect = owner.transform is RectTransform;
+            if (type == typeof(GameObject))
             {
-                bool rect = owner.transform is RectTransform;
-                if (type == typeof(GameObject))
-                {
-                    return Child(name, owner, rect);
-                }
-                if (typeof(Component).IsAssignableFrom(type))
-                {
-                    if (type.IsAbstract || depth > PlaceholderDepth)
-                    {
-                        return null;
-                    }
-                    Component component = Child(name, owner, rect).AddComponentRaw(type);
-                    if (!Serialization.IsStandIn(type))
-                    {
-                        FillPlaceholders(component, null, depth + 1);
-                    }
-                    return component;
-                }
-                if (typeof(Object).IsAssignableFrom(type))
-                {
-                    if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
-                    {
-                        return null;
-                    }
-                    var asset = (Object)Activator.CreateInstance(type);
-                    asset.name = name;
-                    return asset;
-                }
-                if (type == typeof(string))
-                {
-                    return string.Empty;
-                }
-                if (type.IsArray)
-                {
-                    return Array.CreateInstance(type.GetElementType(), 0);
-                }
-                if (Serialization.IsSerializable(type) && !type.IsValueType)
-                {
-                    return Activator.CreateInstance(type, true);
-                }
-                return null;
+                return Child(name, owner, rect);
             }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || depth > PlaceholderDepth)
+                {
+                    return null;
+                }
+                Component component = Child(name, owner, rect).AddComponentRaw(type);
+                if (!Serialization.IsStandIn(type))
+                {
+                    FillPlaceholders(component, null, depth + 1);
+                }
+                return component;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
+                {
+                    return null;
+                }
+                var asset = (Object)Activator.CreateInstance(type);
+                asset.name = name;
+                return asset;
+            }
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+            if (Serialization.IsSerializable(type) && !type.IsValueType)
+            {
+                return Activator.CreateInstance(type, true);
+            }
+            return null;
+        }
 
-            static GameObject Child(string name, GameObject owner, bool rect)
-            {
-                var child = new GameObject(name, rect);
-                child.transform.AttachTo(owner.transform);
-                return child;
-            }
+        static GameObject Child(string name, GameObject owner, bool rect)
+        {
+            var child = new GameObject(name, rect);
+            child.transform.AttachTo(owner.transform);
+            return child;
         }
     }
 }

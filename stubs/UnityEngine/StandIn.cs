@@ -50,6 +50,14 @@ namespace UnityEngine
         // and come alive (Awake, OnEnable) once it returns.
         public static void SetSceneContent(int buildIndex, Action build) => SceneManager.SetContent(buildIndex, build);
 
+        // A scene object as the scene file gives it: blank placeholders for the unset references of the component, as
+        // prefab files get them.
+        public static void FillPlaceholders(Component component)
+        {
+            PrefabReader.FillPlaceholders(component, null, 1);
+            Engine.Bring(component.gameObject);
+        }
+
         public static void SendApplicationFocus(bool focus) => Engine.CallAll("OnApplicationFocus", focus);
 
         public static void SendApplicationPause(bool pause) => Engine.CallAll("OnApplicationPause", pause);
