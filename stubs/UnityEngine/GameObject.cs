@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -201,13 +200,7 @@ namespace UnityEngine
             {
                 foreach (MonoBehaviour behaviour in go.components.OfType<MonoBehaviour>().ToArray())
                 {
-                    MethodInfo method = Engine.FindMessage(behaviour.GetType(), methodName, value);
-                    if (method == null)
-                    {
-                        continue;
-                    }
-                    received = true;
-                    Engine.Invoke(behaviour, method, method.GetParameters().Length == 0 ? null : new[] { value });
+                    received |= Engine.Send(behaviour, methodName, value);
                 }
             }
             if (!received)

@@ -262,15 +262,23 @@ namespace UnityEngine
             }
         }
 
+        // Calls the message method of that name on the behaviour, with the value when it takes one; false: it has none.
+        internal static bool Send(MonoBehaviour behaviour, string name, object value)
+        {
+            MethodInfo method = FindMessage(behaviour.GetType(), name, value);
+            if (method == null)
+            {
+                return false;
+            }
+            Invoke(behaviour, method, method.GetParameters().Length == 0 ? null : new[] { value });
+            return true;
+        }
+
         internal static void CallAll(string name, bool value)
         {
             foreach (MonoBehaviour behaviour in behaviours.ToArray().Where(b => b.isActiveAndEnabled))
             {
-                MethodInfo method = FindMessage(behaviour.GetType(), name, value);
-                if (method != null)
-                {
-                    Invoke(behaviour, method, method.GetParameters().Length == 0 ? null : new object[] { value });
-                }
+                Send(behaviour, name, value);
             }
         }
 

@@ -24,7 +24,7 @@ namespace Assets.Scripts.AppServices
       Application.OpenURL("mailto:support@mail.example?subject=" + EscapeUrl(subject) + "&body=" + EscapeUrl(body));
     }
 
-    private static string EscapeUrl(string url)
+    internal static string EscapeUrl(string url)
     {
       return WWW.EscapeURL(url).Replace("+", "%20");
     }

@@ -20,7 +20,7 @@ namespace Assets.Scripts.AppServices
       catch (Exception ex)
       {
         Log.Warning("Share intent not available ({0}), sharing by e-mail", ex.Message);
-        Application.OpenURL("mailto:?subject=" + EscapeUrl(subject) + "&body=" + EscapeUrl(text));
+        Application.OpenURL("mailto:?subject=" + EmailServices.EscapeUrl(subject) + "&body=" + EmailServices.EscapeUrl(text));
       }
     }
 
@@ -36,11 +36,6 @@ namespace Assets.Scripts.AppServices
       var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
       var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
       activity.Call("startActivity", chooser);
-    }
-
-    private static string EscapeUrl(string url)
-    {
-      return WWW.EscapeURL(url).Replace("+", "%20");
     }
   }
 }
