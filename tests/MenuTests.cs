@@ -80,6 +80,7 @@ namespace SeaBattle.Tests
             Click("Buttons", "OnClick", (int)GameMode.Survival);
             WaitForScene(Scene.Level);
             Assert.Equal(GameMode.Survival, Game.GameMode);
+            Assert.True(App.AudioSources.Get(Music.Level).isPlaying);
         }
 
         [Fact]
@@ -112,14 +113,25 @@ namespace SeaBattle.Tests
         }
 
         [Fact]
-        public void LevelsBackAndNextButtons()
+        public void LevelsBackAndNextPlaysTheSelectedLevelWithTheLevelMusic()
         {
             StandIn.SetSceneContent(Scene.Levels, () =>
             {
+                var view = Make<LevelsView>("LevelsView");
+                view.Rows = 2;
+                view.Columns = 4;
                 Make<Assets.Scripts.Scenes.Levels.BackButton>("BackButton");
                 Make<Assets.Scripts.Scenes.Levels.NextButton>("NextButton");
             });
+            UIText levelText = null;
+            StandIn.SetSceneContent(Scene.Level, () =>
+            {
+                levelText = Make<UIText>("LevelText");
+                levelText.gameObject.AddComponent<Assets.Scripts.Scenes.Level.LevelText>();
+            });
             StartMenus();
+            Game.Progress.Levels.Add(new LevelProgressInfo { Level = 1, Stars = 3 });
+            Game.GameMode = GameMode.Campaign;
 
             LoadScene(Scene.Levels);
             Click("BackButton", "OnClick");
@@ -128,6 +140,17 @@ namespace SeaBattle.Tests
             LoadScene(Scene.Levels);
             Click("NextButton", "OnClick");
             WaitForScene(Scene.Level);
+            Assert.Equal(string.Format(Translate(ResourceStrings.CurrentLevel), 2), levelText.text);
+            Assert.True(App.AudioSources.Get(Music.Level).isPlaying);
+            Assert.False(App.AudioSources.Get(Music.Intro).isPlaying);
+
+            LoadScene(Scene.Levels);
+            var views = UnityEngine.Object.FindObjectsOfType<LevelInfoView>().ToDictionary(v => int.Parse(v.Text.text));
+            ClickOn(views[1].gameObject, "OnClick");
+            Click("NextButton", "OnClick");
+            WaitForScene(Scene.Level);
+            Assert.Equal(string.Format(Translate(ResourceStrings.CurrentLevel), 1), levelText.text);
+            Assert.Empty(Errors);
         }
 
         [Fact]

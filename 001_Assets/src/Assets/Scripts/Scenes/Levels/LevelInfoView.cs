@@ -55,7 +55,7 @@ namespace Assets.Scripts.Scenes.Levels
 			else
 			{
 				GameManager.InitLevel(_level);
-				Application.Scenes.LoadAdditive(Scene.Game);
+				GameManager.LoadLevel();
 			}
 		}
 
@@ -138,6 +138,7 @@ namespace Assets.Scripts.Scenes.Levels
 			Text.SetActive(false);
 			Play.SetActive(true);
 			Background.color =_colors[1];
+			GameManager.InitLevel(_level);
 
 			var parent = gameObject.GetParent(1);
 			if (parent != null)

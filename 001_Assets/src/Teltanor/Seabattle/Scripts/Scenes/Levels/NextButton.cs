@@ -3,11 +3,11 @@ using UnityFramework;
 namespace Assets.Scripts.Scenes.Levels
 {
     [ApplicationPrefab(typeof(GameApplication))]
-    public class NextButton : ApplicationScript<GameApplication>
+    public class NextButton : ApplicationScript<GameApplication, GameManager>
     {
         public void OnClick()
         {
-            Application.Scenes.LoadAdditive(Assets.Scripts.Scene.Level);
+            GameManager.LoadLevel();
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Assets.Scripts.Scenes.Mode
                     Application.Scenes.LoadAdditive(Assets.Scripts.Scene.Levels);
                     break;
                 case GameMode.Survival:
-                    Application.Scenes.LoadAdditive(Assets.Scripts.Scene.Level);
+                    GameManager.LoadLevel();
                     break;
                 default:
                     throw new System.ArgumentOutOfRangeException("GameMode");
