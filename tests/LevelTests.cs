@@ -180,7 +180,7 @@ namespace SeaBattle.Tests
             Assert.True(body.velocity.x < 0f, "magnet");
         }
 
-        // J19: an extra weapon button spends a charge and saves it.
+        // J19: an extra weapon button shows its charges (or that it is locked), spends one and saves it.
         [Fact]
         public void ExtraWeaponButtonSpendsASavedCharge()
         {
@@ -190,7 +190,13 @@ namespace SeaBattle.Tests
                 progress.SetExtraWeaponCount(ExtraWeaponId.Freeze, 2);
             });
 
+            var buttons = Object.FindObjectsOfType<Buttons>().Single();
+            Assert.Equal("2", buttons.ExtraWeaponFreeze.Text.text);
+            Assert.Same(buttons.ExtraWeaponLockedRightImage, buttons.ExtraWeaponImpulseBomb.Image.sprite);
+            Assert.False(buttons.ExtraWeaponImpulseBomb.Text.gameObject.activeSelf);
+
             Click("Buttons", "OnFreezeButtonClick");
+            Assert.Equal("1", buttons.ExtraWeaponFreeze.Text.text);
 
             RestartGame();
             Assert.Equal(1, Game.Progress.GetExtraWeaponCount(ExtraWeaponId.Freeze));

@@ -154,6 +154,8 @@ namespace Assets.Scripts.Scenes.Level
 			_megaBombImagePulseEffect = MegaBombButtonImage.GetComponent<Effects.ImagePulseEffect>();
 			_megaBombImagePulseEffect.enabled = false;
 
+			SetupExtraWeaponButtons();
+
 			AdjustButtons();
 			if (megaBombPartIsAvailable)
 				StartCoroutine(WatchMegaBombCoroutine());
@@ -220,6 +222,14 @@ namespace Assets.Scripts.Scenes.Level
 			}
 		}
 
+		private void SetupExtraWeaponButtons()
+		{
+			SetupExtraWeaponButton(ExtraWeaponFreeze, ExtraWeaponId.Freeze);
+			SetupExtraWeaponButton(ExtraWeaponImpulseBomb, ExtraWeaponId.ImpulseBomb);
+			SetupExtraWeaponButton(ExtraWeaponShipBoost, ExtraWeaponId.Boost);
+			SetupExtraWeaponButton(ExtraWeaponTimeWrap, ExtraWeaponId.TimeWarp);
+		}
+
 		private void SetupExtraWeaponButton(ExtraWeaponButton extraWeapon, ExtraWeaponId extraWeaponId)
 		{
 			var isAvailable = Specification.ExtraWeapon.IsAvailable(extraWeaponId, GameManager.Progress);
@@ -248,6 +258,7 @@ namespace Assets.Scripts.Scenes.Level
 				extraWeaponCount--;
 				GameManager.Progress.SetExtraWeaponCount(extraWeaponId, extraWeaponCount);
 				GameManager.Progress.Save();
+				SetupExtraWeaponButtons();
 				switch (extraWeaponId)
 				{
 					case ExtraWeaponId.Freeze:
