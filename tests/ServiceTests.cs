@@ -46,6 +46,23 @@ namespace SeaBattle.Tests
             Assert.True(Game.Progress.IsPartAvailabilityForced(UpgradePartTypeId.Magnet));
         }
 
+        // The connection comes back while the game runs: the store button and Google Play hear of it within frames.
+        [Fact]
+        public void ConnectionBackIsNoticedWithinFrames()
+        {
+            StartGame();
+            var store = SceneObject<StoreButton>("StoreButton", b => b.Icon = PulsingIcon(b.gameObject));
+            Assert.False(store.Icon.GetComponent<ImagePulseEffect>().enabled);
+            Assert.False(App.GooglePlay.IsAuthenticated());
+
+            Online();
+            StandIn.RunSeconds(0.1f);
+            Assert.True(store.Icon.GetComponent<ImagePulseEffect>().enabled);
+            Assert.True(App.GooglePlay.IsAuthenticated());
+            Click("StoreButton", "OnClick");
+            Assert.True(App.StoreDialog.IsVisible);
+        }
+
         [Fact]
         public void RewardedVideoGivesAFreeStarThenCountsDownToTheNext()
         {

@@ -16,17 +16,21 @@ namespace UnityFramework.Helpers
         {
             get
             {
-                var available = Application.internetReachability != NetworkReachability.NotReachable;
-                if (_available.HasValue && _available.Value != available)
-                {
-                    _available = available;
-                    var handler = IsAvaliableChanged;
-                    if (handler != null)
-                        handler();
-                }
-                _available = available;
-                return available;
+                Check();
+                return _available.Value;
             }
+        }
+
+        /// <summary>
+        /// Notices a change of the connection; the application calls it each frame.
+        /// </summary>
+        public static void Check()
+        {
+            var available = Application.internetReachability != NetworkReachability.NotReachable;
+            var changed = _available.HasValue && _available.Value != available;
+            _available = available;
+            if (changed && IsAvaliableChanged != null)
+                IsAvaliableChanged();
         }
     }
 }

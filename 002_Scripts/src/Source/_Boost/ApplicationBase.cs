@@ -5,6 +5,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityFramework.API;
 using UnityFramework.ApplicationServices;
+using UnityFramework.Helpers;
 
 namespace UnityFramework
 {
@@ -76,6 +77,7 @@ namespace UnityFramework
         }
         private void FixedUpdate()
         {
+            InternetConnectionChecker.Check();
             if (Input.GetKey(KeyCode.Escape))
             {
                 if (!_backButtonPressed)
