@@ -69,6 +69,10 @@ namespace SeaBattle.Tests
             loaded.LoadError += (dto, exception) => failed = true;
             Assert.False(loaded.Load());
             Assert.True(failed);
+
+            // A data folder whose files cannot be looked up is no missing file: that load fails too.
+            FilesStorage.InitializeRootDataPath(null);
+            Assert.False(new GameSettings().Load());
         }
 
         [Fact]

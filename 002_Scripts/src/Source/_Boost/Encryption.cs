@@ -38,8 +38,8 @@ namespace UnityFramework.Utilities
 
         public static void Encrypt(string fileIn, string fileOut, string password)
         {
-            var fsIn = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
-            var fsCrypt = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
+            using var fsIn = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
+            using var fsCrypt = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
             var pdb = new Rfc2898DeriveBytes(password, Salt);
 
             var alg = Rijndael.Create();
@@ -93,8 +93,8 @@ namespace UnityFramework.Utilities
 
         public static void Decrypt(string fileIn, string fileOut, string password)
         {
-            var fsCrypt = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
-            var fsOut = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
+            using var fsCrypt = new FileStream(fileIn, FileMode.Open, FileAccess.Read);
+            using var fsOut = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
             var pdb = new Rfc2898DeriveBytes(password, Salt);
 
             var alg = Rijndael.Create();

@@ -55,7 +55,7 @@ namespace UnityFramework
         }
         public static void Error(Exception exception, string format, params object[] args)
         {
-            LogInternal(LogType.Error, "Exception: " + exception + "; Message: " + format, args);
+            LogInternal(LogType.Error, "Exception: {0}; Message: {1}", exception, string.Format(format, args));
         }
         public static IEnumerable<IAppServicesLogAppender> GetAppanders()
         {

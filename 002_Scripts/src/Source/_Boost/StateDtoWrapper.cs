@@ -37,7 +37,18 @@ namespace UnityFramework.Data
         }
         public bool Load()
         {
-            if (FileExists())
+            bool fileExists;
+            try
+            {
+                fileExists = FilesStorage.FileExists(GetFileName());
+            }
+            catch (Exception ex)
+            {
+                NotifyLoadError(ex);
+                Log.Error(ex);
+                return false;
+            }
+            if (fileExists)
             {
                 try
                 {
