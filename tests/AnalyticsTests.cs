@@ -73,8 +73,8 @@ namespace SeaBattle.Tests
 
             Click("ShareButton", "OnClick");
 
-            Assert.Contains("Share: title 'Try Sea Battle!', subject 'Sea Battle', text 'Drop bombs on submarines", string.Join("\n", Messages));
-            Assert.StartsWith("mailto:?subject=Sea%20Battle&body=Drop%20bombs%20on%20submarines", StandIn.LastOpenedUrl);
+            Assert.Contains("Share: title 'Sea Battle', subject 'Try Sea Battle!', text 'Drop bombs on submarines", string.Join("\n", Messages));
+            Assert.StartsWith("mailto:?subject=Try%20Sea%20Battle%21&body=Drop%20bombs%20on%20submarines", StandIn.LastOpenedUrl);
             Assert.Contains(Uri.EscapeDataString("https://play.google.com/store/apps/details?id=com.teltanor.seabattle.game"), StandIn.LastOpenedUrl);
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 using Assets.Scripts;
@@ -117,6 +118,20 @@ namespace SeaBattle.Tests
             LoadScene(3);
             Assert.Equal(1, AppodealAds.Unity.Api.StandInAppodeal.InterstitialsShown);
             Assert.Empty(Errors);
+
+            // The ad configuration lost after five sessions: the default thresholds again.
+            for (var run = 0; run < 4; run++)
+                RestartGame();
+            File.Delete(Path.Combine(DataPath, "data", "c5dac968"));
+            RestartGame();
+            Game.InitLevel(24);
+            CompleteLevel();
+            CompleteLevel();
+            LoadScene(3);
+            Assert.Equal(0, AppodealAds.Unity.Api.StandInAppodeal.InterstitialsShown);
+            CompleteLevel();
+            LoadScene(3);
+            Assert.Equal(1, AppodealAds.Unity.Api.StandInAppodeal.InterstitialsShown);
         }
 
         [Fact]

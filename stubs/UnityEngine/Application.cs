@@ -261,7 +261,7 @@ namespace UnityEngine
     }
 
     // Off Android there is no Java VM: creating one throws, as Unity's does outside Android.
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         public AndroidJavaObject(string className, params object[] args)
         {
@@ -275,6 +275,10 @@ namespace UnityEngine
         public T CallStatic<T>(string methodName, params object[] args) => throw NoJava(methodName);
 
         public T GetStatic<T>(string fieldName) => throw NoJava(fieldName);
+
+        public void Dispose()
+        {
+        }
 
         static PlatformNotSupportedException NoJava(string name) =>
             new PlatformNotSupportedException($"AndroidJavaObject ({name}): Java is only available on Android.");

@@ -85,6 +85,8 @@ namespace UnityEngine
                 routine.Stop();
             }
         }
+
+        public void StopAllCoroutines() => Coroutines.StopAll(this);
     }
 
     public class Transform : Component, IEnumerable

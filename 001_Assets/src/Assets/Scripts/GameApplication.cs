@@ -639,6 +639,7 @@ namespace Assets.Scripts
 
             if (dto.Save())
             {
+                _saveDtoAttempts = 0;
                 string dtoType = dto.GetType().ToString();
                 string error = string.Format("Saving [{0}] ({1}:{2})", dtoType, exception.GetType().Name, exception.Message);
                 Analytics.SendErrorHandled(error);

@@ -341,7 +341,7 @@ namespace Assets.Scripts.Scenes
 					if (scoreData.Scores.All(score => score.userID != localUser.id))
 					{
 						Log.Warning("Show top 3 and local user score failed: local user score not loaded");
-						callback(true);
+						callback(false);
 
 						return;
 					}

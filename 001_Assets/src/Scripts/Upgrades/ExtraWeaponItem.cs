@@ -125,6 +125,7 @@ namespace Assets.Scripts.Scenes.Upgrades
             _available = Specification.ExtraWeapon.IsAvailable(ExtraWeaponId, GameManager.Progress);
 
             LevelCurrent.text = _level.ToString();
+            Title.text = GetTitle();
 
             if (HighlightButton)
             {
@@ -171,7 +172,7 @@ namespace Assets.Scripts.Scenes.Upgrades
         private void SetNotMaxLevel()
         {
             Cost.SetActive(true);
-            Cost.text = Specification.ExtraWeapon.GetCost(ExtraWeaponId, _level).ToString();
+            Cost.text = Specification.ExtraWeapon.GetCost(ExtraWeaponId, _level + 1).ToString();
             ArrowImage.color = IsEnoughStars ? "#64C369DE".ToColor() : "#D23636DE".ToColor();
             LevelMax.SetActive(false);
         }

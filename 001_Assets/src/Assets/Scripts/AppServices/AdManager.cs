@@ -427,6 +427,10 @@ namespace Assets.Scripts.AppServices
 				StarsRewardDelayLimit.Min, StarsRewardDelayLimit.Max);
 			_configuration.StarsRewardStartupDelay = Mathf.Clamp(_configuration.StarsRewardStartupDelay,
 				StarsRewardStartupDelayLimit.Min, StarsRewardStartupDelayLimit.Max);
+			if (_configuration.InterstitialSuccessLevelsThreshold <= 0)
+				_configuration.InterstitialSuccessLevelsThreshold = DefaultInterstitialSuccessLevelsThreshold;
+			if (_configuration.InterstitialStarsThreshold <= 0)
+				_configuration.InterstitialStarsThreshold = DefaultInterstitialStarsThreshold;
 		}
 
 		private void SetDefaultConfiguration()
@@ -441,7 +445,7 @@ namespace Assets.Scripts.AppServices
 
 		private void SetLastRevisedSession(Session[] sessionsForRevision, RewardId rewardId)
 		{
-			var lastSession = sessionsForRevision.OrderBy(s => s.TimeStamp).Last();
+			var lastSession = sessionsForRevision.OrderBy(s => s.GetTimeStamp()).Last();
 			switch (rewardId)
 			{
 				case RewardId.StarsReward:
@@ -500,7 +504,7 @@ namespace Assets.Scripts.AppServices
 				result = result.Where(s => s.GetTimeStamp() > lastRevisedSession.GetTimeStamp());
 			}
 
-			return result.OrderBy(s => s.TimeStamp).ToArray();
+			return result.OrderBy(s => s.GetTimeStamp()).ToArray();
 		}
 
 		private void GetSessionMetrics(Session[] sessions, out int minPeriod, out int maxPeriod, out int avgPeriod)

@@ -66,6 +66,7 @@ namespace Assets.Scripts.Helpers
             if (request.isNetworkError || request.isHttpError)
             {
                 Application.Analytics.SendIssueFeedbackAction(null, string.Format("Unable to get the data: " + request.error));
+                request.Dispose();
                 yield break;
             }
             try
@@ -97,7 +98,7 @@ namespace Assets.Scripts.Helpers
                 yield return new WaitForSeconds(1);
             }
 
-            if (Application.Scenes.GetActiveScene() == (int)Scene.Mode)
+            if (Application.Scenes.GetActiveScene() == (int)Scene.Mode && _feedbacks.Any())
             {
                 HandleFeedbacks(_feedbacks);
             }

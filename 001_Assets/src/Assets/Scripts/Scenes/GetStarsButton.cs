@@ -96,6 +96,7 @@ namespace Assets.Scripts.Scenes
 
         void Activate()
         {
+            StopAllCoroutines();
             if (InternetConnectionChecker.IsAvailable)
                 if (Application.AdManager.StarsRewardAvailable())
                 {

@@ -60,6 +60,7 @@ namespace Assets.Scripts.Scenes
 
 			if (!VerifyItems())
 			{
+				GameManager.Progress.PartsChanged -= OnPartsChanged;
 				Application.ShowErrorMessage(ResourceStrings.Store, ResourceStrings.StoreNotAvailableError);
 				return;
 			}

@@ -133,9 +133,9 @@ namespace Assets.Scripts.AppServices {
 										  TimeStamp = timeStamp.ToString("u"),
 										  AdManagerData = new AdManagerData {
 																			StarsRewardSuggested = 1,
-																			StarsRewardObtained = UnityEngine.Random.value >= 0f ? 1 : 0,
+																			StarsRewardObtained = UnityEngine.Random.value >= 0.5f ? 1 : 0,
 																			ContinueRewardSuggested = 1,
-																			ContinueRewardObtained = UnityEngine.Random.value >= 0f ? 1 : 0
+																			ContinueRewardObtained = UnityEngine.Random.value >= 0.5f ? 1 : 0
 																		}
 										};
 
@@ -607,10 +607,10 @@ namespace Assets.Scripts.AppServices {
 			_levelProgresses.Clear();
 
 			if (source.Sessions != null)
-				source.Sessions.OrderBy(s => s.TimeStamp).ForEach(_sessions.Enqueue);
+				source.Sessions.OrderBy(s => s.GetTimeStamp()).ForEach(_sessions.Enqueue);
 
 			if (source.LevelProgresses != null)
-				source.LevelProgresses.OrderBy(l => l.TimeStamp).ForEach(_levelProgresses.Enqueue);
+				source.LevelProgresses.OrderBy(l => l.GetTimeStamp()).ForEach(_levelProgresses.Enqueue);
 		}
 
 		public override void CopyTo(AnalyticsDataXml destination) {

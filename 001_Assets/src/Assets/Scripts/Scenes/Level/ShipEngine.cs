@@ -68,7 +68,7 @@ namespace Assets.Scripts.Scenes.Level
         {
             if (_particleSystem != null)
             {
-                SetForceOverLifetime(-_forceOverLifetime.Max);
+                SetForceOverLifetime(-_forceOverLifetime.Min);
                 SetRateOverTime(_rateOverTime.Min);
                 SetLifetime(_lifetime.Min);
             }

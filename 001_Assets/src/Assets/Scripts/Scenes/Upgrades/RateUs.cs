@@ -83,6 +83,7 @@ namespace Assets.Scripts.Scenes.Upgrades
                                     Application.Analytics.SendRateUsAction("RateOnPlayMarket-Later");
                                     break;
                             }
+                            GameManager.Progress.Save();
                         });
                     break;
                 }

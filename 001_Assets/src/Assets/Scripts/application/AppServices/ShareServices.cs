@@ -26,15 +26,15 @@ namespace Assets.Scripts.AppServices
 
     private static void ShareOnAndroid(string title, string subject, string text)
     {
-      var intentClass = new AndroidJavaClass("android.content.Intent");
-      var intent = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<string>("ACTION_SEND"));
+      using var intentClass = new AndroidJavaClass("android.content.Intent");
+      using var intent = new AndroidJavaObject("android.content.Intent", intentClass.GetStatic<string>("ACTION_SEND"));
       intent.Call<AndroidJavaObject>("setType", "text/plain");
       intent.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), subject);
       intent.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), text);
 
-      var chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intent, title);
-      var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-      var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+      using var chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intent, title);
+      using var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+      using var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
       activity.Call("startActivity", chooser);
     }
   }

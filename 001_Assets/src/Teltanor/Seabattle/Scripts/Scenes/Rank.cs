@@ -77,6 +77,7 @@ namespace Assets.Scripts.Scenes
             {
                 if (_disabled)
                 {
+                    _loaded = false;
                     return;
                 }
 
@@ -106,6 +107,7 @@ namespace Assets.Scripts.Scenes
             {
                 if (_disabled)
                 {
+                    _loaded = false;
                     return;
                 }
 

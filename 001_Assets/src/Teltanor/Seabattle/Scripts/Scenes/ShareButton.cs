@@ -14,8 +14,8 @@ namespace Assets.Scripts.Scenes
             
             var language = GameManager.Settings.Language;
 
-            var subject = Localization.Translate(language, ResourceStrings.ShareGameTitle);
-            var title = Localization.Translate(language, ResourceStrings.ShareGameSubject);
+            var subject = Localization.Translate(language, ResourceStrings.ShareGameSubject);
+            var title = Localization.Translate(language, ResourceStrings.ShareGameTitle);
             var text = Localization.Translate(language, ResourceStrings.ShareGameText);
             text = string.Concat(text, System.Environment.NewLine, System.Environment.NewLine, "https://play.google.com/store/apps/details?id=com.teltanor.seabattle.game&pcampaignid=GPG_shareGame");
 

@@ -134,7 +134,7 @@ namespace Assets.Scripts.Scenes.Levels
             }
         }
 
-        private void FixedUpdate()
+        private void Update()
         {
             if (!_moveable) return;
             if (Application.SettingsDialog.IsVisible ||

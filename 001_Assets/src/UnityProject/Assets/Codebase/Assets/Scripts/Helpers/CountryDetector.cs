@@ -69,6 +69,7 @@ namespace Assets.Scripts.Helpers
 
             if (request.isNetworkError || request.isHttpError)
             {
+                request.Dispose();
                 yield break;
             }
 

@@ -73,7 +73,7 @@ namespace Assets.Scripts.Scenes.Level
 
         public void ExplodeRockets()
         {
-            var rockets = _rockets.Where(s => s.Active).ToArray();
+            var rockets = _rockets.Where(s => s.Active && s.Submarine == this).ToArray();
             rockets.ForEach(rocket => rocket.Explode());
         }
 
