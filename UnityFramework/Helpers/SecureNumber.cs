@@ -5,19 +5,19 @@ namespace UnityFramework.Helpers
 {
   public sealed class SecureNumber
   {
-    private const string Seed = "-,";
+    private const string Separator = "-,";
 
     private readonly string _value;
 
     public SecureNumber(int value)
     {
       var chars = value.ToString().ToCharArray();
-      _value = string.Join(Seed, chars.Select(c => c.ToString()).ToArray());
+      _value = string.Join(Separator, chars.Select(c => c.ToString()).ToArray());
     }
 
     public int GetValue()
     {
-      var chars = _value.Split(new string[] { Seed }, StringSplitOptions.None);
+      var chars = _value.Split(new string[] { Separator }, StringSplitOptions.None);
       return int.Parse(string.Join("", chars));
     }
 

@@ -17,8 +17,7 @@ namespace UnityFramework.Utilities
             var cs = new CryptoStream(ms, alg.CreateEncryptor(), CryptoStreamMode.Write);
             cs.Write(bytes, 0, bytes.Length);
             cs.Close();
-            var encryptedData = ms.ToArray();
-            return encryptedData;
+            return ms.ToArray();
         }
 
         public static string Encrypt(string clearText, string password)
@@ -32,8 +31,7 @@ namespace UnityFramework.Utilities
         public static byte[] Encrypt(byte[] bytes, string password)
         {
             var pdb = new Rfc2898DeriveBytes(password, Salt);
-            var data = Encrypt(bytes, pdb.GetBytes(32), pdb.GetBytes(16));
-            return data;
+            return Encrypt(bytes, pdb.GetBytes(32), pdb.GetBytes(16));
         }
 
         public static void Encrypt(string fileIn, string fileOut, string password)
@@ -72,8 +70,7 @@ namespace UnityFramework.Utilities
             var cs = new CryptoStream(ms, alg.CreateDecryptor(), CryptoStreamMode.Write);
             cs.Write(cipherData, 0, cipherData.Length);
             cs.Close();
-            var decryptedData = ms.ToArray();
-            return decryptedData;
+            return ms.ToArray();
         }
 
         public static string Decrypt(string cipherText, string password)
@@ -87,8 +84,7 @@ namespace UnityFramework.Utilities
         public static byte[] Decrypt(byte[] cipherData, string password)
         {
             var pdb = new Rfc2898DeriveBytes(password, Salt);
-            var decryptedData = Decrypt(cipherData, pdb.GetBytes(32), pdb.GetBytes(16));
-            return decryptedData;
+            return Decrypt(cipherData, pdb.GetBytes(32), pdb.GetBytes(16));
         }
 
         public static void Decrypt(string fileIn, string fileOut, string password)
