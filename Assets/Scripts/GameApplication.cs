@@ -271,7 +271,7 @@ namespace Assets.Scripts
         {
             base.Loaded();
 
-            Scenes.LoadAdditive(1);
+            Scenes.LoadAdditive(Scene.Intro);
             SoundManager.Play(Music.Intro, false, 1f);
             GooglePlay.Initialize();
 
@@ -319,7 +319,7 @@ namespace Assets.Scripts
                 {
                     int scene = Scenes.GetActiveScene();
 
-                    if (scene < 5)
+                    if (scene < Scene.Level)
                     {
                         GameManager gameManager = (GameManager)base.GameManager;
                         string title = Localization.Translate(gameManager.Settings.Language, ResourceStrings.Confirmation);
@@ -608,7 +608,7 @@ namespace Assets.Scripts
                 StopCoroutine(_saveDtoCoroutines[dtoType]);
             }
 
-            if (_saveDtoAttempts > 10 && scene != 5)
+            if (_saveDtoAttempts > 10 && scene != Scene.Level)
             {
                 _saveDtoAttempts = int.MinValue;
                 Scenes.DisableNavigation();

@@ -54,7 +54,7 @@ namespace Assets.Scripts
         {
             _app.SoundManager.Stop(Music.Intro);
 
-            _app.Scenes.LoadAdditive(5, true, () =>
+            _app.Scenes.LoadAdditive(Scene.Level, true, () =>
             {
                 _app.SoundManager.Play(Music.Level);
                 LastLevelProgressAction = null;
@@ -273,7 +273,7 @@ namespace Assets.Scripts
 
         private void OnSceneLoaded(int sceneId, string sceneName, float loadingTime)
         {
-            if (Progress.DemoMode && sceneId == 2)
+            if (Progress.DemoMode && sceneId == Scene.Mode)
             {
                 var language = Settings.Language;
 

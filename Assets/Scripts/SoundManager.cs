@@ -180,7 +180,7 @@ namespace Assets.Scripts {
 			if (_musicEnabled) {
 				var scene = _app.Scenes.GetActiveScene();
 				switch (scene) {
-					case ((int) Scene.Level):
+					case Scene.Level:
 						Play(Music.Level);
 						break;
 					default:

@@ -97,7 +97,7 @@ namespace Assets.Scripts.AppServices
 				_configuration.Save();
 			}
 
-			if (sceneId != (int)Scene.Level) return;
+			if (sceneId != Scene.Level) return;
 			if (!InternetConnectionChecker.IsAvailable) return;
 			if (_gameManager.Progress.CurrentLevel < 5) return;
 			if (_configuration.GdprConsentDialogShown) return;
@@ -105,7 +105,7 @@ namespace Assets.Scripts.AppServices
 			if (!CountryInfo.IsEua(_configuration.CountryCode)) return;
 
 			// show GDPR consent dialog
-			if (sceneId == (int)Scene.Level && _gameManager.Progress.CurrentLevel > 3)
+			if (sceneId == Scene.Level && _gameManager.Progress.CurrentLevel > 3)
 			{
 				_configuration.GdprConsentDialogShown = true;
 				_analytics.SendGdprConsentDialogAction("Shown");
@@ -127,12 +127,12 @@ namespace Assets.Scripts.AppServices
 
 		private void HandleSceneLoadedForBanner(int sceneId, string sceneName, float loadingTime)
 		{
-			if (sceneId == (int)Scene.Levels)
+			if (sceneId == Scene.Levels)
 			{
 				_application.StartCoroutine(ShowBannerCoroutine());
 			}
 
-			if (sceneId == (int)Scene.Mode || sceneId == (int)Scene.Level)
+			if (sceneId == Scene.Mode || sceneId == Scene.Level)
 			{
 				_appodeal.HideBanner();
 			}
@@ -145,7 +145,7 @@ namespace Assets.Scripts.AppServices
 				yield return new WaitForSeconds(0.5f);
 			}
 			// do not show if another scene was loaded while waiting
-			if (_application.Scenes.GetActiveScene() == (int)Scene.Levels)
+			if (_application.Scenes.GetActiveScene() == Scene.Levels)
 			{
 				_appodeal.ShowBanner();
 			}
@@ -205,7 +205,7 @@ namespace Assets.Scripts.AppServices
 
 		private void HandleSceneLoadedForInterstitial(int sceneId, string sceneName, float loadingTime)
 		{
-			if (sceneId == (int)Scene.Levels)
+			if (sceneId == Scene.Levels)
 			{
 				if (_successfullyFinishedLevels >= _configuration.InterstitialSuccessLevelsThreshold)
 				{
@@ -524,8 +524,8 @@ namespace Assets.Scripts.AppServices
 
 		private string GetInfoForDelay(int delay)
 		{
-			if (delay.IsWithin(0, DefaultInterstitialStarsThreshold)) return ResolutionInfo.DelayFrom0HTo1H;
-			if (delay.IsWithin(DefaultInterstitialStarsThreshold, 360)) return ResolutionInfo.DelayFrom1HTo6H;
+			if (delay.IsWithin(0, 60)) return ResolutionInfo.DelayFrom0HTo1H;
+			if (delay.IsWithin(60, 360)) return ResolutionInfo.DelayFrom1HTo6H;
 			if (delay.IsWithin(360, 720)) return ResolutionInfo.DelayFrom6HTo12H;
 			if (delay.IsWithin(720, 1440)) return ResolutionInfo.DelayFrom12HTo1D;
 			if (delay.IsWithin(1440, 4320)) return ResolutionInfo.DelayFrom1DTo3D;

@@ -43,8 +43,7 @@ namespace Assets.Scripts.Helpers
             if (GameManager.Progress.DemoMode)
                 return;
 
-            var sceneToShow = (int)Scene.Mode;
-            if (sceneId != sceneToShow)
+            if (sceneId != Scene.Mode)
                 return;
 
             if (_feedbacks.Any())
@@ -98,7 +97,7 @@ namespace Assets.Scripts.Helpers
                 yield return new WaitForSeconds(1);
             }
 
-            if (Application.Scenes.GetActiveScene() == (int)Scene.Mode && _feedbacks.Any())
+            if (Application.Scenes.GetActiveScene() == Scene.Mode && _feedbacks.Any())
             {
                 HandleFeedbacks(_feedbacks);
             }
