@@ -582,9 +582,9 @@ namespace Assets.Scripts
             ShowErrorMessage(ResourceStrings.Store, ResourceStrings.StorePurchaseError);
         }
 
-        private T CreateComponent<T>(string component)
+        private T CreateComponent<T>(string resourceName)
         {
-            GameObject uiObject = Instantiate(Resources.Load(component)) as GameObject;
+            GameObject uiObject = Instantiate(Resources.Load(resourceName)) as GameObject;
             if (uiObject == null)
             {
                 return default(T);

@@ -140,9 +140,9 @@ namespace Assets.Scripts
             {
             	var language = Settings.Language;
                 var errorTitle = Localization.Translate(language, ResourceStrings.Error);
-                var messageTitle = Localization.Translate(language, ResourceStrings.DataAccessError);
+                var message = Localization.Translate(language, ResourceStrings.DataAccessError);
 
-                _app.MessageBox.Show(errorTitle, messageTitle, MessageBoxIcon.Error, new[] { MessageBoxButton.Ok }, false, false, 
+                _app.MessageBox.Show(errorTitle, message, MessageBoxIcon.Error, new[] { MessageBoxButton.Ok }, false, false, 
                     b =>
                     {
                         _app.Analytics.SendError("Unable to load progress. SHUTTING DOWN APP", null, false);

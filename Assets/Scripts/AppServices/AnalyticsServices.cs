@@ -205,23 +205,23 @@ namespace Assets.Scripts.AppServices {
 			var level = progress.Levels.OrderByDescending(l => l.Level).FirstOrDefault();
 
 			if (part != null && (part.Level == Specification.UpgradePart.GetMaxLevel(part.Part))) {
-				var eventString = new EventHitBuilder();
-				eventString.SetEventCategory(string.Format(UpgradesProgressCategory, part.Part));
-				eventString.SetEventAction("MaxLevel");
-				eventString.SetEventLabel(level != null ?
+				var hitBuilder = new EventHitBuilder();
+				hitBuilder.SetEventCategory(string.Format(UpgradesProgressCategory, part.Part));
+				hitBuilder.SetEventAction("MaxLevel");
+				hitBuilder.SetEventLabel(level != null ?
 					string.Format("Level_{0:D4}", level.Level) : "N/A");
 
-				_googleAnalytics.LogEvent(eventString);
+				_googleAnalytics.LogEvent(hitBuilder);
 			}
 
 			if (progress.Parts.All(p => p.Level == Specification.UpgradePart.GetMaxLevel(p.Part))) {
-				var eventString = new EventHitBuilder();
-				eventString.SetEventCategory(UpgradesProgressAllCategory);
-				eventString.SetEventAction("MaxLevel");
-				eventString.SetEventLabel(level != null ?
+				var hitBuilder = new EventHitBuilder();
+				hitBuilder.SetEventCategory(UpgradesProgressAllCategory);
+				hitBuilder.SetEventAction("MaxLevel");
+				hitBuilder.SetEventLabel(level != null ?
 					string.Format("Level_{0:D4}", level.Level) : "N/A");
 
-				_googleAnalytics.LogEvent(eventString);
+				_googleAnalytics.LogEvent(hitBuilder);
 			}
 		}
 
@@ -229,11 +229,11 @@ namespace Assets.Scripts.AppServices {
 			var hitBuilder = new EventHitBuilder();
 
 			// 0.5 resolution
-			var buffer = Math.Round(time * 2d, MidpointRounding.AwayFromZero) / 2;
+			var roundedTime = Math.Round(time * 2d, MidpointRounding.AwayFromZero) / 2;
 
 			hitBuilder.SetEventCategory(string.Format(SceneCategory, sceneName));
 			hitBuilder.SetEventAction(LoadingTimeAction);
-			hitBuilder.SetEventLabel(buffer.ToString("0.0"));
+			hitBuilder.SetEventLabel(roundedTime.ToString("0.0"));
 
 			_googleAnalytics.LogEvent(hitBuilder);
 		}
@@ -318,7 +318,7 @@ namespace Assets.Scripts.AppServices {
 			var hitBuilder = new EventHitBuilder();
 
 			// 0.5 resolution
-			var buffer = Math.Round(time * 2d, MidpointRounding.AwayFromZero) / 2;
+			var roundedTime = Math.Round(time * 2d, MidpointRounding.AwayFromZero) / 2;
 
 			var categoryPart = "AdManager content loading time (NotReachable)";
 			switch (Application.internetReachability) {
@@ -332,7 +332,7 @@ namespace Assets.Scripts.AppServices {
 
 			hitBuilder.SetEventCategory(categoryPart);
 			hitBuilder.SetEventAction(AdManagerRewardedVideo);
-			hitBuilder.SetEventLabel(buffer.ToString("0.0"));
+			hitBuilder.SetEventLabel(roundedTime.ToString("0.0"));
 
 			_googleAnalytics.LogEvent(hitBuilder);
 		}
@@ -340,11 +340,11 @@ namespace Assets.Scripts.AppServices {
 		public void SendAdManagerInterstitialLoadingTime(float time) {
 			var hitBuilder = new EventHitBuilder();
 
-			var buffer = (int)Math.Round(time);
+			var roundedTime = (int)Math.Round(time);
 
 			hitBuilder.SetEventCategory(AdManagerContentLoadingTimeCategory);
 			hitBuilder.SetEventAction(AdManagerInterstitial);
-			hitBuilder.SetEventLabel(buffer.ToString());
+			hitBuilder.SetEventLabel(roundedTime.ToString());
 
 			_googleAnalytics.LogEvent(hitBuilder);
 		}

@@ -55,11 +55,11 @@ namespace Assets.Scripts.AppServices
       try
       {
         var textAsset = (UnityEngine.TextAsset)UnityEngine.Resources.Load("Data/Facts");
-        var tips = textAsset.text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        var facts = textAsset.text.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
-        tips.ForEach(tip =>
+        facts.ForEach(fact =>
         {
-          var values = tip.Split('|');
+          var values = fact.Split('|');
           _records.Add(values[0], new ResourceString(values[1], values[2]));
         });
       }

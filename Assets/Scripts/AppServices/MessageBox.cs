@@ -202,7 +202,7 @@ namespace Assets.Scripts.AppServices
 			Message.text = String.Empty;
 
 			_icons.Values.ForEach(image => image.gameObject.SetActive(false));
-			_buttons.Values.ForEach(image => image.gameObject.SetActive(false));
+			_buttons.Values.ForEach(button => button.gameObject.SetActive(false));
 		}
 	}
 }

@@ -155,21 +155,21 @@ namespace Assets.Scripts.Scenes
         private void SetRank(int rank)
         {
             var gameMode = GameManager.GameMode;
-            var progress = 0;
+            var gain = 0;
 
             switch (gameMode)
             {
                 case GameMode.Campaign:
                     if (GameManager.Progress.Rank > 0)
                     {
-                        progress = GameManager.Progress.Rank - rank;
+                        gain = GameManager.Progress.Rank - rank;
                     }
                     GameManager.Progress.Rank = rank;
                     break;
                 case GameMode.Survival:
                     if (GameManager.Progress.RankSurvival > 0)
                     {
-                        progress = GameManager.Progress.RankSurvival - rank;
+                        gain = GameManager.Progress.RankSurvival - rank;
                     }
                     GameManager.Progress.RankSurvival = rank;
                     break;
@@ -183,7 +183,7 @@ namespace Assets.Scripts.Scenes
 
             Text.text = rank.ToString();
 
-            StartCoroutine(ShowGain(rank, progress));
+            StartCoroutine(ShowGain(rank, gain));
         }
 
         private void SetNoRank()

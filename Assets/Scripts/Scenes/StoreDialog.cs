@@ -181,13 +181,13 @@ namespace Assets.Scripts.Scenes
 		{
 			StarsTab.SetActive(_activeTab == TabId.Stars);
 
-			var transforms = StarsTab.GetComponent<RectTransform>();
-			transforms.localPosition = new Vector2(_activeTab == TabId.Stars ? 0f : -500f, transforms.localPosition.y);
+			var tabTransform = StarsTab.GetComponent<RectTransform>();
+			tabTransform.localPosition = new Vector2(_activeTab == TabId.Stars ? 0f : -500f, tabTransform.localPosition.y);
 
 			UpgradesTab.SetActive(_activeTab == TabId.Upgrades);
 
-			transforms = UpgradesTab.GetComponent<RectTransform>();
-			transforms.localPosition = new Vector2(_activeTab == TabId.Upgrades ? 0f : -500f, transforms.localPosition.y);
+			tabTransform = UpgradesTab.GetComponent<RectTransform>();
+			tabTransform.localPosition = new Vector2(_activeTab == TabId.Upgrades ? 0f : -500f, tabTransform.localPosition.y);
 		}
 	}
 }

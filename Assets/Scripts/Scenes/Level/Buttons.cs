@@ -143,7 +143,7 @@ namespace Assets.Scripts.Scenes.Level
 
 			_controlMode = SystemInfo.supportsAccelerometer ? GameManager.Settings.ControlMode : ControlMode.Buttons;
 
-			// Kostyl for pulsing mega bomb button
+			// Workaround for pulsing mega bomb button
 			_megaBombButtonDefaultColor = "#FFFFFFA0".ToColor();
 			_megaBombButtonPulseColors = new Dictionary<bool, Color[]>
 			{

@@ -17,9 +17,9 @@ namespace Assets.Scripts.Scenes.Level
 		{
 			var canvasSize = ((RectTransform) Canvas.transform).sizeDelta;
 
-			const float airLeftBound = 100;
-			AirLeft.points = new[] {new Vector2(-canvasSize.x/2, airLeftBound), new Vector2(-canvasSize.x/2, 360)};
-			AirRight.points = new[] {new Vector2(canvasSize.x/2, airLeftBound), new Vector2(canvasSize.x/2, 360)};
+			const float airBottomBound = 100;
+			AirLeft.points = new[] {new Vector2(-canvasSize.x/2, airBottomBound), new Vector2(-canvasSize.x/2, 360)};
+			AirRight.points = new[] {new Vector2(canvasSize.x/2, airBottomBound), new Vector2(canvasSize.x/2, 360)};
 
 			const float waterTopBound = 190;
 			WaterTop.points = new[] {new Vector2(-canvasSize.x/2 - 300, waterTopBound), new Vector2(canvasSize.x/2 + 300, waterTopBound)};

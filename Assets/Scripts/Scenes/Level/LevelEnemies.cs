@@ -170,10 +170,10 @@ namespace Assets.Scripts.Scenes.Level
             var activeSubmarines = _submarines.Where(s => s.Active).ToArray();
             var positionLimit = _heightPositionLimit[submarine.Size];
             var attempts = 0;
-            float submarineHeight = UnityEngine.Random.Range(positionLimit.Min, positionLimit.Max);
-            while (activeSubmarines.Any(s => Mathf.Abs(Mathf.Abs(s.transform.localPosition.y) - Mathf.Abs(submarineHeight)) < (s.Height + submarine.Height) / 2.0f))
+            float positionY = UnityEngine.Random.Range(positionLimit.Min, positionLimit.Max);
+            while (activeSubmarines.Any(s => Mathf.Abs(Mathf.Abs(s.transform.localPosition.y) - Mathf.Abs(positionY)) < (s.Height + submarine.Height) / 2.0f))
             {
-                submarineHeight = UnityEngine.Random.Range(positionLimit.Min, positionLimit.Max);
+                positionY = UnityEngine.Random.Range(positionLimit.Min, positionLimit.Max);
                 attempts++;
                 if (attempts > 1000)
                 {
@@ -181,8 +181,8 @@ namespace Assets.Scripts.Scenes.Level
                     break;
                 }
             }
-            float submarineWidth = UnityEngine.Random.Range(0f, 1f) > 0.5f ? screenWidth / 2.0f : -screenWidth / 2.0f;
-            return new Vector2(submarineWidth, submarineHeight);
+            float positionX = UnityEngine.Random.Range(0f, 1f) > 0.5f ? screenWidth / 2.0f : -screenWidth / 2.0f;
+            return new Vector2(positionX, positionY);
         }
 
         private System.Collections.IEnumerator SurvivalCoroutine()

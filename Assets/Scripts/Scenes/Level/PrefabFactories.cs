@@ -22,7 +22,7 @@ public class PrefabFactories : ApplicationScript<GameApplication>
     private void Awake()
     {
         // Logging performance stats
-        var starTime = DateTime.Now;
+        var startTime = DateTime.Now;
         SmallSubmarineFactory   = Application.CreatePrefabFactory(PrefabResource.SmallSubmarine);
         MediumSubmarineFactory  = Application.CreatePrefabFactory(PrefabResource.MediumSubmarine);
         LargeSubmarineFactory   = Application.CreatePrefabFactory(PrefabResource.LargeSubmarine);
@@ -31,7 +31,7 @@ public class PrefabFactories : ApplicationScript<GameApplication>
         MegaBombFactory         = Application.CreatePrefabFactory(PrefabResource.MegaBomb);
         RocketFactory           = Application.CreatePrefabFactory(PrefabResource.Rocket);
         RewardFactory           = Application.CreatePrefabFactory(PrefabResource.Reward);
-        Log.Message("Prefab factories created in {0} msec", (DateTime.Now - starTime).TotalMilliseconds);
+        Log.Message("Prefab factories created in {0} msec", (DateTime.Now - startTime).TotalMilliseconds);
     }
 }
 }

@@ -122,8 +122,8 @@ namespace Assets.Scripts.Scenes.Level
             _magnetRadius = Specification.Magnet.GetRadius(GameManager.Progress);
             _magnetForce = Specification.Magnet.GetForce(GameManager.Progress);
 
-            var gameObject = GameObject.FindGameObjectWithTag("Ship");
-            _ship = gameObject != null ? gameObject.GetComponent<RectTransform>() : null;
+            var shipObject = GameObject.FindGameObjectWithTag("Ship");
+            _ship = shipObject != null ? shipObject.GetComponent<RectTransform>() : null;
 
             var animationSpeed = UnityEngine.Random.Range(0f, 1f) > 0.5 ? 0.4f : -0.4f;
             var normalizedTime = UnityEngine.Random.Range(0f, 1f);
@@ -136,10 +136,10 @@ namespace Assets.Scripts.Scenes.Level
             _rigidbody.gravityScale = -gravityScaleMinMax.Random();
             _rigidbody.drag = 1;
 
-            var parentWidth = _canvas.sizeDelta.x / 2f;
+            var parentHalfWidth = _canvas.sizeDelta.x / 2f;
             var forceMinMax = Specification.Reward.GetForce(Submarine.Size);
-            var shipTransform = (RectTransform)Submarine.transform;
-            if (parentWidth - Math.Abs(_transform.localPosition.x) < (shipTransform.sizeDelta.x / 2f))
+            var submarineTransform = (RectTransform)Submarine.transform;
+            if (parentHalfWidth - Math.Abs(_transform.localPosition.x) < (submarineTransform.sizeDelta.x / 2f))
             {
                 var forceDirection = _transform.localPosition.x > 0 ? -1 : 1;
 

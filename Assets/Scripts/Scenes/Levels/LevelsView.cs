@@ -73,8 +73,8 @@ namespace Assets.Scripts.Scenes.Levels
                 (height - Rows * CellSize.y) / (Rows + 1));
 
             var pages = Mathf.Ceil((float)levels.Count / (Columns * Rows));
-            var width = pages * Columns;
-            var containerWidth = width * (CellSize.x + space.x) + space.x;
+            var columnCount = pages * Columns;
+            var containerWidth = columnCount * (CellSize.x + space.x) + space.x;
 
             _positionLimit = Mathf.Abs(Viewport.x - containerWidth) / 2.0f;
             _positionStick = Viewport.x - space.x;
