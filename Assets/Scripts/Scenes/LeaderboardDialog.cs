@@ -9,8 +9,6 @@ using UnityEngine.UI;
 using UnityFramework;
 using UnityFramework.API;
 using UnityFramework.Extensions;
-using ILanguage = UnityFramework.API.Language;
-using Language = UnityFramework.Localization;
 
 namespace Assets.Scripts.Scenes
 {
@@ -58,7 +56,7 @@ namespace Assets.Scripts.Scenes
 
 		public void OnModeChanged()
 		{
-			var mode = (LeaderboardCollection) (ModeSlider.value > 0f ? LeaderboardCollection.Public : LeaderboardCollection.Social);
+			var mode = ModeSlider.value > 0f ? LeaderboardCollection.Public : LeaderboardCollection.Social;
 
 			if (mode == _mode)
 			{
@@ -123,7 +121,7 @@ namespace Assets.Scripts.Scenes
 
 		private void Localize()
 		{
-			ILanguage language = GameManager.Settings.Language;
+			Language language = GameManager.Settings.Language;
 			ResourceString mode;
 
 			switch (GameManager.GameMode)
@@ -138,11 +136,11 @@ namespace Assets.Scripts.Scenes
 					throw new ArgumentOutOfRangeException("GameMode");
 			}
 
-			Language.Localize(language, ResourceStrings.Leaderboard, TitleText);
-			Language.Localize(language, mode, ModeText);
-			Language.Localize(language, ResourceStrings.Social, SocialText);
-			Language.Localize(language, ResourceStrings.All, AllText);
-			Language.Localize(language, ResourceStrings.NetworkError, ProgressText);
+			Localization.Localize(language, ResourceStrings.Leaderboard, TitleText);
+			Localization.Localize(language, mode, ModeText);
+			Localization.Localize(language, ResourceStrings.Social, SocialText);
+			Localization.Localize(language, ResourceStrings.All, AllText);
+			Localization.Localize(language, ResourceStrings.NetworkError, ProgressText);
 		}
 
 		private IEnumerator LoadScoreCoroutine()

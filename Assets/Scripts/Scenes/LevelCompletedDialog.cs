@@ -64,7 +64,7 @@ namespace Assets.Scripts.Scenes
 			if (GameManager.GameMode == GameMode.Campaign && _action == LevelProgressAction.Failed &&
 				InternetConnectionChecker.IsAvailable)
 			{
-				var c = (ContinueButton) ButtonContinue.GetComponent<ContinueButton>();
+				var c = ButtonContinue.GetComponent<ContinueButton>();
 				c.TryActivate();
 			}
 			else
@@ -89,7 +89,7 @@ namespace Assets.Scripts.Scenes
 		{
 			Viewer.SetActive(false);
 			Stars.ForEach(s => s.gameObject.SetActive(false));
-			var c = (ContinueButton) ButtonContinue.GetComponent<ContinueButton>();
+			var c = ButtonContinue.GetComponent<ContinueButton>();
 			c.SetVideoFinishedCallback(OnRewardedVideoFinished);
 		}
 
@@ -166,8 +166,8 @@ namespace Assets.Scripts.Scenes
 
 			for (var time = 0.0f; time <= 1.0f; )
 			{
-				var score1 = Mathf.Lerp(0, (int) _data.LevelScore, time);
-				Score.Set(Mathf.FloorToInt(score1), (int) _data.MaxScore);
+				var score = Mathf.Lerp(0, (int) _data.LevelScore, time);
+				Score.Set(Mathf.FloorToInt(score), (int) _data.MaxScore);
 				time += Time.deltaTime * BarLoadingSpeed;
 				yield return new WaitForEndOfFrame();
 			}

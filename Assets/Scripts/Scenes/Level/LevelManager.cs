@@ -211,7 +211,7 @@ namespace Assets.Scripts.Scenes.Level
         private LevelProgressData GetLevelProgressDataForCampaign(bool success, SecureNumber score)
         {
             LevelInfo info = GameManager.CurrentLevel;
-            LevelProgressInfo levelInfo = GameManager.Progress.Levels.FirstOrDefault(l => l.Level == info.Level);
+            LevelProgressInfo levelProgress = GameManager.Progress.Levels.FirstOrDefault(l => l.Level == info.Level);
             SecureNumber maxScore = Specification.Level.GetMaxScore(info.Level);
             int levelStars = 0;
             SecureNumber levelScore = new SecureNumber(0);
@@ -220,9 +220,9 @@ namespace Assets.Scripts.Scenes.Level
                 levelStars = GetStars(score, maxScore);
                 levelScore = score;
             }
-            int bestStars = levelInfo != null ? levelInfo.Stars : 0;
-            SecureNumber bestScore = levelInfo != null ? new SecureNumber(levelInfo.Score) : new SecureNumber(0);
-            LevelProgressData data = new LevelProgressData
+            int bestStars = levelProgress != null ? levelProgress.Stars : 0;
+            SecureNumber bestScore = levelProgress != null ? new SecureNumber(levelProgress.Score) : new SecureNumber(0);
+            return new LevelProgressData
             {
                 GameMode = GameManager.GameMode,
                 Level = info.Level,
@@ -239,12 +239,11 @@ namespace Assets.Scripts.Scenes.Level
                 MaxEnemies = Enemies.TotalSubmarinesCount,
                 ContinueLevel = ContinueLevel
             };
-            return data;
         }
 
         private LevelProgressData GetLevelProgressDataForSurvival(bool success, SecureNumber score)
         {
-            LevelProgressData data = new LevelProgressData
+            return new LevelProgressData
             {
                 GameMode = GameManager.GameMode,
                 LevelStars = 3,
@@ -255,7 +254,6 @@ namespace Assets.Scripts.Scenes.Level
                 LevelEnemies = Enemies.DestroyedSubmarinesCount,
                 MaxEnemies = Enemies.DestroyedSubmarinesCount,
             };
-            return data;
         }
 
         private int GetStars(SecureNumber score, SecureNumber maxScore)

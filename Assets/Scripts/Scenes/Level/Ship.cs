@@ -274,9 +274,7 @@ namespace Assets.Scripts.Scenes.Level
 
         private void ThrowBomb(bool right)
         {
-            int maxBombs = MaxBombs;
-
-            if (_bombs.Count(b => b.Active) >= maxBombs)
+            if (_bombs.Count(b => b.Active) >= MaxBombs)
             {
                 return;
             }

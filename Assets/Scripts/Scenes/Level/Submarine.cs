@@ -251,8 +251,7 @@ namespace Assets.Scripts.Scenes.Level
 
             float x = Random.Range(xMinMax.Min, xMinMax.Max);
 
-            var rocketPrefab = _rocketFactory.Instantiate();
-            var rocket = ((Component) rocketPrefab).GetComponent<Rocket>();
+            var rocket = _rocketFactory.Instantiate().GetComponent<Rocket>();
             rocket.Submarine = this;
 
             rocket.transform.SetParent(_canvas.transform, false);
@@ -271,8 +270,7 @@ namespace Assets.Scripts.Scenes.Level
 
             for (int i = 0; i < rewardsCount; i++)
             {
-                var rewardPrefab = _rewardFactory.Instantiate();
-                var reward = ((Component) rewardPrefab).GetComponent<Reward>();
+                var reward = _rewardFactory.Instantiate().GetComponent<Reward>();
                 reward.Submarine = this;
 
                 reward.transform.SetParent(_canvas.transform, false);
