@@ -223,7 +223,7 @@ namespace Assets.Scripts
 
             // Subscribe on game events
             Scenes.SceneLoaded += OnSceneLoaded;
-            InternetConnectionChecker.IsAvaliableChanged += OnInternetIsAvaliableChanged;
+            InternetConnectionChecker.IsAvaliableChanged += OnInternetIsAvailableChanged;
         }
 
         private void OnApplicationFocus(bool hasFocus)
@@ -345,7 +345,7 @@ namespace Assets.Scripts
             ShowBetaTestInvitation(sceneId);
         }
 
-        private void OnInternetIsAvaliableChanged()
+        private void OnInternetIsAvailableChanged()
         {
             if (InternetConnectionChecker.IsAvailable)
             {

@@ -263,7 +263,7 @@ namespace Assets.Scripts
                 return Localization.Translate(language, ResourceStrings.UpgradeIsOfMaxLevel);
             }
 
-            public static string GetMessageNotEnughStars(UpgradePartTypeId part, Language language)
+            public static string GetMessageNotEnoughStars(UpgradePartTypeId part, Language language)
             {
                 return Localization.Translate(language, ResourceStrings.UpgradeNotEnoughStars);
             }
@@ -523,7 +523,7 @@ namespace Assets.Scripts
                 return 1;
             }
 
-            public static float GetDecelrationTime()
+            public static float GetDecelerationTime()
             {
                 return 0.3f;
             }
@@ -541,7 +541,7 @@ namespace Assets.Scripts
                 return new MinMaxValue<float>(0.5f, 1.5f);
             }
 
-            public static float GetDecelrationTime()
+            public static float GetDecelerationTime()
             {
                 return 0.3f;
             }
@@ -566,11 +566,11 @@ namespace Assets.Scripts
 
             public static float GetRadius(GameProgress progress)
             {
-                var megnetProgress = progress.Parts.Single(p => p.Part == UpgradePartTypeId.Magnet);
+                var magnetProgress = progress.Parts.Single(p => p.Part == UpgradePartTypeId.Magnet);
 
                 var additional = GetBound() + 25f;
 
-                return UpgradePart.GetValue(UpgradePartTypeId.Magnet, megnetProgress.Level) * 1.5f + additional;
+                return UpgradePart.GetValue(UpgradePartTypeId.Magnet, magnetProgress.Level) * 1.5f + additional;
             }
 
             public static MinMaxValue<float> GetForce(GameProgress progress)
@@ -1133,7 +1133,7 @@ namespace Assets.Scripts
                 return 6;
             }
 
-            public static float GetLevelMutlipler()
+            public static float GetLevelMultiplier()
             {
                 return 1.5f;
             }

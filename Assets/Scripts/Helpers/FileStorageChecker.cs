@@ -159,7 +159,7 @@ namespace Assets.Scripts.Helpers
         private void CheckPermission(string directory, PermissionId permission)
         {
             string filePath;
-            string directorPath;
+            string directoryPath;
             string subfolderPath;
 
             switch (permission)
@@ -180,11 +180,11 @@ namespace Assets.Scripts.Helpers
                     break;
                 case PermissionId.CS:
                     // Create Directory
-                    directorPath = Path.Combine(directory, "ffd9e57c3bb640969017e95a6475121a");
-                    WrapAction("CD", () => { Directory.CreateDirectory(directorPath); });
+                    directoryPath = Path.Combine(directory, "ffd9e57c3bb640969017e95a6475121a");
+                    WrapAction("CD", () => { Directory.CreateDirectory(directoryPath); });
 
                     // Delete Directory
-                    WrapAction("DD", () => { Directory.Delete(directorPath); });
+                    WrapAction("DD", () => { Directory.Delete(directoryPath); });
 
                     break;
                 case PermissionId.RWS:

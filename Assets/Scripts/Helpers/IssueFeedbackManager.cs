@@ -146,12 +146,12 @@ namespace Assets.Scripts.Helpers
                             }
                         case IssueFeedbackActionId.Levels:
                             {
-                                var complitedLevels = int.Parse(feedbackAction.Data);
+                                var completedLevels = int.Parse(feedbackAction.Data);
                                 var currentLevel = GameManager.Progress.CurrentLevel;
-                                if (currentLevel < complitedLevels)
+                                if (currentLevel < completedLevels)
                                 {
                                     GameManager.Progress.Levels.Clear();
-                                    for (int i = 1; i < complitedLevels + 1; i++)
+                                    for (int i = 1; i < completedLevels + 1; i++)
                                     {
                                         var progressInfo = new LevelProgressInfo()
                                         {

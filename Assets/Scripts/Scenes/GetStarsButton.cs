@@ -111,7 +111,7 @@ namespace Assets.Scripts.Scenes
                     if (remainingTime > System.DateTime.Now)
                     {
                         SetWaitingState();
-                        StartCoroutine(WaitTimeoutCoroutin(remainingTime));
+                        StartCoroutine(WaitTimeoutCoroutine(remainingTime));
                     }
                     else
                     {
@@ -179,7 +179,7 @@ namespace Assets.Scripts.Scenes
             NoInternetIcon.SetActive(false);
         }
 
-        IEnumerator WaitTimeoutCoroutin(System.DateTime remainingTime)
+        IEnumerator WaitTimeoutCoroutine(System.DateTime remainingTime)
         {
             while (true)
             {

@@ -227,10 +227,10 @@ namespace Assets.Scripts.Scenes
 				var x = Mathf.SmoothStep(initPosition.x, targetPosition.x, time);
 				var y = Mathf.SmoothStep(initPosition.y, targetPosition.y, time);
 				var scale = Mathf.SmoothStep(10.0f, 1.0f, time);
-				var alfa = Mathf.SmoothStep(0.0f, 1.0f, time);
+				var alpha = Mathf.SmoothStep(0.0f, 1.0f, time);
 				Stars[star].transform.localPosition = new Vector2(x, y);
 				Stars[star].transform.localScale = new Vector3(scale, scale, 1.0f);
-				image.color = new Color(1.0f, 1.0f, 1.0f, alfa);
+				image.color = new Color(1.0f, 1.0f, 1.0f, alpha);
 				time += Time.deltaTime * 4.0f;
 				yield return new WaitForEndOfFrame();
 			}

@@ -49,7 +49,7 @@ namespace Assets.Scripts.Scenes.Level
 			_animator = gameObject.GetComponent<Animator>();
 			var speed = Specification.Bomb.GetSpeed();
 			_speed = new MinMaxCurrentValue<float>(speed.Min, speed.Max, speed.Max);
-			_decelerationTime = Specification.Bomb.GetDecelrationTime();
+			_decelerationTime = Specification.Bomb.GetDecelerationTime();
 		}
 
 		private void Start()

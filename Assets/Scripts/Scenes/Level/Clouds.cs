@@ -36,7 +36,7 @@ namespace Assets.Scripts.Scenes.Level
 
 		public void SetOpacity(float opacity)
 		{
-			_clouds.ForEach(c => c.OpacityMultipler = opacity);
+			_clouds.ForEach(c => c.OpacityMultiplier = opacity);
 		}
 
 		private void Awake()
@@ -140,20 +140,20 @@ namespace Assets.Scripts.Scenes.Level
 		private Vector2 _speed;
 		private Vector2[] _size;
 		private float[] _opacity;
-		private float _opacityMultipler;
+		private float _opacityMultiplier;
 
 		public Cloud(GameObject cloud)
 		{
 			_cloud = cloud;
 			_image = cloud.GetComponent<Image>();
 			_transform = cloud.GetComponent<RectTransform>();
-			OpacityMultipler = 1f;
+			OpacityMultiplier = 1f;
 		}
 
-		public float OpacityMultipler
+		public float OpacityMultiplier
 		{
-			get { return _opacityMultipler; }
-			set { _opacityMultipler = value; }
+			get { return _opacityMultiplier; }
+			set { _opacityMultiplier = value; }
 		}
 
 		public bool Active
@@ -208,7 +208,7 @@ namespace Assets.Scripts.Scenes.Level
 			   _image.color.r,
 			   _image.color.g,
 			   _image.color.b,
-				opacity * _opacityMultipler);
+				opacity * _opacityMultiplier);
 
 			_currentLife -= 1.0f*_multiplier*Time.deltaTime;
 		}

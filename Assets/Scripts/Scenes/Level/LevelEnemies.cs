@@ -188,12 +188,12 @@ namespace Assets.Scripts.Scenes.Level
         private System.Collections.IEnumerator SurvivalCoroutine()
         {
             var time = Time.time;
-            var timout = Specification.Survival.GetIncrementTimeout();
-            var levelMultiplier = Specification.Survival.GetLevelMutlipler();
+            var timeout = Specification.Survival.GetIncrementTimeout();
+            var levelMultiplier = Specification.Survival.GetLevelMultiplier();
             while (true)
             {
                 yield return new WaitForSeconds(1);
-                if (DestroyedSubmarinesCount / (float) TotalSubmarinesCount > 0.7f || Time.time - time > timout)
+                if (DestroyedSubmarinesCount / (float) TotalSubmarinesCount > 0.7f || Time.time - time > timeout)
                 {
                     time = Time.time;
                     _level += Specification.Survival.GetLevelIncrement();

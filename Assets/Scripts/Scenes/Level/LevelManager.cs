@@ -272,24 +272,24 @@ namespace Assets.Scripts.Scenes.Level
 
         private void OnGraphicsQualityChanged()
         {
-            EnqueueNotifcation(ResourceStrings.GraphicsQualityChange);
+            EnqueueNotification(ResourceStrings.GraphicsQualityChange);
         }
 
         private void OnTimeOfDayChanged()
         {
-            EnqueueNotifcation(ResourceStrings.TimeOfDayChange);
+            EnqueueNotification(ResourceStrings.TimeOfDayChange);
         }
 
         private void OnControlModeChanged()
         {
-            EnqueueNotifcation(ResourceStrings.ControlModeChange);
+            EnqueueNotification(ResourceStrings.ControlModeChange);
         }
 
-        private void EnqueueNotifcation(UnityFramework.API.ResourceString notification)
+        private void EnqueueNotification(UnityFramework.API.ResourceString notification)
         {
             if (_notificationCoroutine == null)
             {
-                _notificationCoroutine = StartCoroutine(NotifcationCoroutine());
+                _notificationCoroutine = StartCoroutine(NotificationCoroutine());
             }
             if (!_notificationMessages.Contains(notification))
             {
@@ -297,7 +297,7 @@ namespace Assets.Scripts.Scenes.Level
             }
         }
 
-        private IEnumerator NotifcationCoroutine()
+        private IEnumerator NotificationCoroutine()
         {
             yield return new WaitForSeconds(0.5f);
             Notifier.Show(_notificationMessages.ToArray());

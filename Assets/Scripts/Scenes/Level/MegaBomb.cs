@@ -92,7 +92,7 @@ public class MegaBomb : UnityFramework.ApplicationServices.PrefabInstance<GameAp
         var speed           = Specification.MegaBomb.GetSpeed();
         _speed              = new MinMaxCurrentValue<float>(speed.Min, speed.Max, speed.Max);
         // Create deceleration time
-        _decelerationTime   = Specification.MegaBomb.GetDecelrationTime();
+        _decelerationTime   = Specification.MegaBomb.GetDecelerationTime();
     }
  
     /// <summary>

@@ -110,7 +110,7 @@ namespace Assets.Scripts.Scenes.Upgrades
                 }
                 else
                 {
-                    var message = Specification.UpgradePart.GetMessageNotEnughStars(UpgradePart, GameManager.Settings.Language);
+                    var message = Specification.UpgradePart.GetMessageNotEnoughStars(UpgradePart, GameManager.Settings.Language);
                     Application.MessageBox.Show(title, message, UnityFramework.API.MessageBoxIcon.Warning, UnityFramework.API.MessageBoxButton.Ok, null);
                     Application.SoundManager.Play(Sound.Error);
                 }
