@@ -57,7 +57,7 @@ namespace UnityFramework
         {
             LogInternal(LogType.Error, "Exception: {0}; Message: {1}", exception, string.Format(format, args));
         }
-        public static IEnumerable<IAppServicesLogAppender> GetAppanders()
+        public static IEnumerable<IAppServicesLogAppender> GetAppenders()
         {
             return _appenders;
         }

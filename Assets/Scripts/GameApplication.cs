@@ -223,7 +223,7 @@ namespace Assets.Scripts
 
             // Subscribe on game events
             Scenes.SceneLoaded += OnSceneLoaded;
-            InternetConnectionChecker.IsAvaliableChanged += OnInternetIsAvailableChanged;
+            InternetConnectionChecker.IsAvailableChanged += OnInternetIsAvailableChanged;
         }
 
         private void OnApplicationFocus(bool hasFocus)

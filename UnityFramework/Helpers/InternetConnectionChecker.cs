@@ -10,7 +10,7 @@ namespace UnityFramework.Helpers
     {
         private static bool? _available;
 
-        public static event Action IsAvaliableChanged;
+        public static event Action IsAvailableChanged;
 
         public static bool IsAvailable
         {
@@ -29,8 +29,8 @@ namespace UnityFramework.Helpers
             var available = Application.internetReachability != NetworkReachability.NotReachable;
             var changed = _available.HasValue && _available.Value != available;
             _available = available;
-            if (changed && IsAvaliableChanged != null)
-                IsAvaliableChanged();
+            if (changed && IsAvailableChanged != null)
+                IsAvailableChanged();
         }
     }
 }

@@ -36,13 +36,13 @@ namespace Assets.Scripts.Helpers
         //---------------------------------------------
         private void OnEnable()
         {
-            InternetConnectionChecker.IsAvaliableChanged += RefreshCountryInfo;
+            InternetConnectionChecker.IsAvailableChanged += RefreshCountryInfo;
         }
 
         //---------------------------------------------
         private void OnDisable()
         {
-            InternetConnectionChecker.IsAvaliableChanged -= RefreshCountryInfo;
+            InternetConnectionChecker.IsAvailableChanged -= RefreshCountryInfo;
         }
 
         //---------------------------------------------

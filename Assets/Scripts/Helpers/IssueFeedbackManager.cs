@@ -20,13 +20,13 @@ namespace Assets.Scripts.Helpers
 
         private void OnEnable()
         {
-            InternetConnectionChecker.IsAvaliableChanged += CheckFeedback;
+            InternetConnectionChecker.IsAvailableChanged += CheckFeedback;
             Application.Scenes.SceneLoaded += ScenesOnSceneLoaded;
         }
 
         private void OnDisable()
         {
-            InternetConnectionChecker.IsAvaliableChanged -= CheckFeedback;
+            InternetConnectionChecker.IsAvailableChanged -= CheckFeedback;
             Application.Scenes.SceneLoaded -= ScenesOnSceneLoaded;
         }
 

@@ -14,12 +14,12 @@ namespace Assets.Scripts.Helpers
 
         private void OnEnable()
         {
-            InternetConnectionChecker.IsAvaliableChanged += CheckNewVersion;
+            InternetConnectionChecker.IsAvailableChanged += CheckNewVersion;
         }
 
         private void OnDisable()
         {
-            InternetConnectionChecker.IsAvaliableChanged -= CheckNewVersion;
+            InternetConnectionChecker.IsAvailableChanged -= CheckNewVersion;
         }
 
         private void Start()

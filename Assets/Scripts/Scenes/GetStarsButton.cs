@@ -56,13 +56,13 @@ namespace Assets.Scripts.Scenes
         void OnEnable()
         {
             GameManager.Settings.LanguageChanged += Localize;
-            InternetConnectionChecker.IsAvaliableChanged += Activate;
+            InternetConnectionChecker.IsAvailableChanged += Activate;
         }
         
         void OnDisable()
         {
             GameManager.Settings.LanguageChanged -= Localize;
-            InternetConnectionChecker.IsAvaliableChanged -= Activate;
+            InternetConnectionChecker.IsAvailableChanged -= Activate;
         }
 
         void Awake()

@@ -44,13 +44,13 @@ namespace Assets.Scripts.Scenes
         void OnEnable()
         {
             Application.GooglePlay.AuthenticationStateChanged += UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged += UpdateState;
+            InternetConnectionChecker.IsAvailableChanged += UpdateState;
         }
 
         void OnDisable()
         {
             Application.GooglePlay.AuthenticationStateChanged -= UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged -= UpdateState;
+            InternetConnectionChecker.IsAvailableChanged -= UpdateState;
         }
 
         void Awake()

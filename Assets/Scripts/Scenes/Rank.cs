@@ -31,7 +31,7 @@ namespace Assets.Scripts.Scenes
             _disabled = false;
 
             Application.GooglePlay.AuthenticationStateChanged += LoadScore;
-            InternetConnectionChecker.IsAvaliableChanged += LoadScore;
+            InternetConnectionChecker.IsAvailableChanged += LoadScore;
         }
 
         private void OnDisable()
@@ -39,7 +39,7 @@ namespace Assets.Scripts.Scenes
             _disabled = true;
 
             Application.GooglePlay.AuthenticationStateChanged -= LoadScore;
-            InternetConnectionChecker.IsAvaliableChanged -= LoadScore;
+            InternetConnectionChecker.IsAvailableChanged -= LoadScore;
         }
 
         private void Start()

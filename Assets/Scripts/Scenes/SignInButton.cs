@@ -52,7 +52,7 @@ namespace Assets.Scripts.Scenes
             _disabled = false;
 
             Application.GooglePlay.AuthenticationStateChanged += UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged += UpdateState;
+            InternetConnectionChecker.IsAvailableChanged += UpdateState;
             
         }
 
@@ -61,7 +61,7 @@ namespace Assets.Scripts.Scenes
             _disabled = true;
 
             Application.GooglePlay.AuthenticationStateChanged -= UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged -= UpdateState;
+            InternetConnectionChecker.IsAvailableChanged -= UpdateState;
         }
 
         private void Awake()

@@ -45,13 +45,13 @@ namespace Assets.Scripts.Scenes
         private void OnEnable()
         {
             Application.IAPManager.InitializationFinished += UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged += UpdateState;
+            InternetConnectionChecker.IsAvailableChanged += UpdateState;
         }
 
         private void OnDisable()
         {
             Application.IAPManager.InitializationFinished -= UpdateState;
-            InternetConnectionChecker.IsAvaliableChanged -= UpdateState;
+            InternetConnectionChecker.IsAvailableChanged -= UpdateState;
         }
 
         private void Awake()
