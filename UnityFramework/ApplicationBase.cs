@@ -111,7 +111,6 @@ namespace UnityFramework
         {
             if (obj == null)
                 return;
-            var type = obj.GetType();
         }
         private void OnLogMessageReceived(string condition, string stackTrace, LogType type)
         {
