@@ -21,8 +21,8 @@ namespace UnityFramework.Utilities
             "QTAgent", // Gallio
             "QTAgent32", // Gallio
             "vstest.console", // req. VS2012
-            "TE.ProcessHost.Managed", // ユニットテストエクスプローラ
-            "TE.ProcessHost.Managed.Clr20", // ユニットテストエクスプローラ
+            "TE.ProcessHost.Managed", // Unit Test Explorer
+            "TE.ProcessHost.Managed.Clr20", // Unit Test Explorer
             "LanlaZa.PerformanceSuite",
             "LanlaZa.PerformanceSuite.vshost",
             "JetBrains.ReSharper.TaskRunner.CLR45", // JetBrains ReShart test runner
